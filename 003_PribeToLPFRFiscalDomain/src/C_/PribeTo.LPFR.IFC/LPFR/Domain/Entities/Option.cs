@@ -1,0 +1,8 @@
+namespace PribeTo.LPFR.FiscalDomain.Invoice
+{
+    public sealed class Option
+    {
+        public int OmitTextualRepresentation { get; set; }
+        public int OmitQRCodeGen { get; set; }
+    }
+}

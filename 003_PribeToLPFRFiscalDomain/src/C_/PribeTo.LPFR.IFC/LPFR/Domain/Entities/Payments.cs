@@ -1,0 +1,8 @@
+namespace PribeTo.LPFR.FiscalDomain.Invoice
+{
+    public sealed class Payments
+    {
+        public decimal Amount { get; set; }
+        public int PaymentType { get; set; }
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace Fennonia.TELREVAN.Agent
+{
+    public class StartStopLPFR
+    {
+        public void StopirajLPFR()
+        {
+            Process[] AssortProcess = Process.GetProcessesByName ("pribeto.lpfr.api");
+            if (AssortProcess.Count() > 0)
+            { foreach (Process proc in AssortProcess)
+                {
+                    proc.Kill();
+                }
+
+            }
+            else
+            {
+                MessageBox.Show("Proces nije pronadjen");
+
+            }
+        }
+
+        public void StartujLPFR()
+        {
+            try
+            {
+                Process[] AssortProcess = Process.GetProcessesByName("pribeto.lpfr.api");
+                if (AssortProcess.Count() == 0)
+                {
+
+                    string putanja = AppDomain.CurrentDomain.BaseDirectory;
+                    string putanjaPrviSlog = Path.GetPathRoot(putanja);
+                    
+
+                    var processInfo = new ProcessStartInfo(putanjaPrviSlog+@"\startpetrollpfr\PribeTo.LPFR.Api.exe");
+                    
+                    
+                    processInfo.UseShellExecute = false;
+                    processInfo.CreateNoWindow = true;
+                    processInfo.Arguments = "-h";                    
+                    Process.Start(processInfo);
+                    Thread.Sleep(8000);
+                }
+            }
+            catch (Exception ex)
+            {
+                
+                MessageBox.Show(ex.Message);
+              
+                throw;
+            }
+
+        }
+
+        public bool StartovanLPFR()
+        {
+                    
+
+            Process[] AssortProcess = Process.GetProcessesByName("pribeto.lpfr.api");
+            if (AssortProcess.Count() > 0)
+            {
+                return true;
+
+            }
+            else
+            {
+                return false;
+
+            }
+        }
+
+
+
+
+
+    }
+}
