@@ -14,7 +14,7 @@ namespace PribeTo.LPFR.AuditPackageTool
                 throw new ArgumentException("No valid arguments provided");
 
             var assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            var auditDataPath = assemblyFolder + "\\Audit.sp";
+            var auditDataPath = assemblyFolder + "/Audit.sp";
 
             using (var db = new LiteDatabase(auditDataPath))
             {

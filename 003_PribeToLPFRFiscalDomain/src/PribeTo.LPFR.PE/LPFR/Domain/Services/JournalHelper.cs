@@ -100,7 +100,7 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
 
             int brojSl = maxLine - leviTekst;
 
-            if (requestTransactionType == (int)TransakcijaTip.Sale)
+            if (requestTransactionType == (int)TransactionType.Sale)
                 return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.ToString().Count()) + totalAmount;
             else
                 return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.ToString().Count()) + "-" + totalAmount;
@@ -156,34 +156,34 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
         {
             string racun = "";
 
-            if (eF.InvoiceType == (int)TipRacuna.Normal && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Normal && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "============ ФИСКАЛНИ РАЧУН ============";
 
-            if (eF.InvoiceType == (int)TipRacuna.Normal && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Normal && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "============ ФИСКАЛНИ РАЧУН ============";
 
-            if (eF.InvoiceType == (int)TipRacuna.Copy && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Copy && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Copy && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Copy && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Proforma && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Proforma && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Proforma && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Proforma && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Training && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Training && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Training && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Training && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Advance && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Advance && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "============ ФИСКАЛНИ РАЧУН ============";
 
-            if (eF.InvoiceType == (int)TipRacuna.Advance && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Advance && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "============ ФИСКАЛНИ РАЧУН ============";
 
             return racun;
@@ -192,34 +192,34 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
         {
             string racun = "";
 
-            if (eF.InvoiceType == (int)TipRacuna.Normal && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Normal && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======== КРАЈ ФИСКАЛНОГ РАЧУНА =========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Normal && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Normal && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======== КРАЈ ФИСКАЛНОГ РАЧУНА =========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Copy && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Copy && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Copy && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Copy && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Proforma && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Proforma && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Proforma && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Proforma && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Training && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Training && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Training && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Training && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======= ОВО НИЈЕ ФИСКАЛНИ РАЧУН ========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Advance && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Advance && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "======== КРАЈ ФИСКАЛНОГ РАЧУНА =========";
 
-            if (eF.InvoiceType == (int)TipRacuna.Advance && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Advance && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "======== КРАЈ ФИСКАЛНОГ РАЧУНА =========";
 
             return racun;
@@ -228,34 +228,34 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
         {
             string racun = "";
 
-            if (eF.InvoiceType == (int)TipRacuna.Normal && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Normal && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "ПРОМЕТ ПРОДАЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Normal && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Normal && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "ПРОМЕТ РЕФУНДАЦИЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Copy && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Copy && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "КОПИЈА ПРОДАЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Copy && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Copy && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "КОПИЈА РЕФУНДАЦИЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Proforma && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Proforma && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "ПРЕДРАЧУН ПРОДАЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Proforma && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Proforma && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "ПРЕДРАЧУН РЕФУНДАЦИЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Training && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Training && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "ОБУКА ПРОДАЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Training && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Training && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "ОБУКА РЕФУНДАЦИЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Advance && eF.TransactionType == (int)TransakcijaTip.Sale)
+            if (eF.InvoiceType == (int)InvoiceType.Advance && eF.TransactionType == (int)TransactionType.Sale)
                 racun = "АВАНС ПРОДАЈА";
 
-            if (eF.InvoiceType == (int)TipRacuna.Advance && eF.TransactionType == (int)TransakcijaTip.Refound)
+            if (eF.InvoiceType == (int)InvoiceType.Advance && eF.TransactionType == (int)TransactionType.Refund)
                 racun = "АВАНС РЕФУНДАЦИЈА";
 
             return VratiCrticuIliJednakoLevoIDesno(racun, "-");
@@ -309,33 +309,33 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
             return crtice;
         }
 
-        public static string VratiTipPlacanja(int ef)
+        public static string VratiPaymentType(int ef)
         {
             string nacinPlacanja = "";
 
-            TipPlacanja tipPlacanja = (TipPlacanja)ef;
+            PaymentType tipPlacanja = (PaymentType)ef;
 
             switch (tipPlacanja)
             {
-                case TipPlacanja.Other:
+                case PaymentType.Other:
                     nacinPlacanja = "Друго безготовински плаћање";
                     break;
-                case TipPlacanja.Cash:
+                case PaymentType.Cash:
                     nacinPlacanja = "Готовина";
                     break;
-                case TipPlacanja.Card:
+                case PaymentType.Card:
                     nacinPlacanja = "Платна картица";
                     break;
-                case TipPlacanja.Check:
+                case PaymentType.Check:
                     nacinPlacanja = "Чек";
                     break;
-                case TipPlacanja.Transfer:
+                case PaymentType.WireTransfer:
                     nacinPlacanja = "Пренос на рачун";
                     break;
-                case TipPlacanja.Voucher:
+                case PaymentType.Voucher:
                     nacinPlacanja = "Ваучер";
                     break;
-                case TipPlacanja.MobilePayment:
+                case PaymentType.MobileMoney:
                     nacinPlacanja = "Инстант плаћање";
                     break;
                 default:

@@ -72,7 +72,7 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
                 sb.Append(JournalHelper.VratiNastavakTeksta("Есир број:", requestDto.InvoiceNumber));
                 sb.Append(newLine);
             }
-            if (requestDto.TransactionType == (int)TransakcijaTip.Refound)
+            if (requestDto.TransactionType == (int)TransactionType.Refund)
             {
                 sb.Append(JournalHelper.VratiNastavakTeksta("Реф. број:", requestDto.ReferentDocumentNumber));
                 sb.Append(newLine);
@@ -102,17 +102,17 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
             foreach (Payments item in requestDto.Payment)
             {
                 uplaceniIznos += item.Amount;
-                sb.Append(JournalHelper.VratiNastavakTeksta(ConvertLatinToCyrillic(JournalHelper.VratiTipPlacanja(item.PaymentType) + ":"), item.Amount.ToString("N2", this.myCIintl)));
+                sb.Append(JournalHelper.VratiNastavakTeksta(ConvertLatinToCyrillic(JournalHelper.VratiPaymentType(item.PaymentType) + ":"), item.Amount.ToString("N2", this.myCIintl)));
                 sb.Append(newLine);
             }
-            if (requestDto.TransactionType == (int)TransakcijaTip.Sale)
+            if (requestDto.TransactionType == (int)TransactionType.Sale)
             {
                 sb.Append(JournalHelper.VratiNastavakTeksta("Повраћај:", JournalHelper.VratiPovracaj(uplaceniIznos, response.TotalAmount)));
                 sb.Append(newLine);
             }
             sb.Append(JournalHelper.VratiString("="));
             sb.Append(newLine);
-            if (requestDto.InvoiceType == (int)TipRacuna.Copy || requestDto.InvoiceType == (int)TipRacuna.Proforma || requestDto.InvoiceType == (int)TipRacuna.Training)
+            if (requestDto.InvoiceType == (int)InvoiceType.Copy || requestDto.InvoiceType == (int)InvoiceType.Proforma || requestDto.InvoiceType == (int)InvoiceType.Training)
             {
                 sb.Append("ОВО НИЈЕ ФИСКАЛНИ РАЧУН");
                 sb.Append(newLine);
