@@ -1,0 +1,7 @@
+namespace PribeTo.SmartCardReader.Models
+{
+    public sealed class PinResult
+    {
+        public bool SePinSuccess { get; set; }
+    }
+}
