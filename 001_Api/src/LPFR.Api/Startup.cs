@@ -41,7 +41,7 @@ namespace PribeTo.LPFR.Api
                 c.SwaggerDoc("v1", new OpenApiInfo { Title = "PribeTo.LPFR.Api", Version = "v1" });
             });
 
-            services.AddSingleton<SemaphoreSlim>();
+            services.AddSingleton(new SemaphoreSlim(1, 1));
 
             services.AddSingleton<AuditService>();
             
@@ -68,18 +68,19 @@ namespace PribeTo.LPFR.Api
                     StorageRootFolder = pathRoot,
                     Version = "1.0.0.0",
                     CheckLimit = true,
-                    BackupLogLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\arhiva\",
+                    BackupLogLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/arhiva/",
                     LogTimeLimit = 7
                 }
             };
             // get appstate from Appsetings.json
             configuration.Bind("AppState", state);
+            state.AgentVerifikovao = false; // only the licensed Agent's verification sets it, never a setting
 
             return state;
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
-        public void Configure(IApplicationBuilder app, IWebHostEnvironment env, IStorage storage, ITaxCoreApi api, IAppState state, AuditService auditService, TaxUpdateService taxUpdateService, MaintenanceService maintenanceService, ILogger logger)
+        public void Configure(IApplicationBuilder app, IWebHostEnvironment env, IStorage storage, ITaxCoreApi api, IAppState state, AuditService auditService, TaxUpdateService taxUpdateService, MaintenanceService maintenanceService, TimeZoneShiftService timeZoneShiftService, ILogger logger)
         {
             if (env.IsDevelopment())
             {
@@ -104,6 +105,7 @@ namespace PribeTo.LPFR.Api
             auditService.StartRecurringTask();
             taxUpdateService.StartRecurringTask();
             maintenanceService.StartRecurringTask();
+            timeZoneShiftService.StartRecurringTask();
 
             state.ExecutionPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             //get configuration from the file

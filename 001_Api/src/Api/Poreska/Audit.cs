@@ -39,7 +39,7 @@ namespace PribeTo.LPFR.Api.Poreska
             _logger.Write(Log.Info("Audit-CreateAuditPackage", "Start", _invoiceNumber ?? ""));
             var package = _helper.CreatePackage(auditData);
             SaveAuditPackageToDb(auditData, invoiceRequestRequestId, package);
-            File.WriteAllText($"{State.SettingsJson.StorageRootFolder}\\{State.CertificateDetails.UniqueIdentifier}\\{_invoiceNumber}.json", JsonConvert.SerializeObject(package));
+            File.WriteAllText($"{State.SettingsJson.StorageRootFolder}/{State.CertificateDetails.UniqueIdentifier}/{_invoiceNumber}.json", JsonConvert.SerializeObject(package));
             _logger.Write(Log.Info("Audit-CreateAuditPackage", "Package created", _invoiceNumber ?? ""));
             return package;
         }
@@ -120,7 +120,7 @@ namespace PribeTo.LPFR.Api.Poreska
 
         private void UpdateConfiguration(AuditResponseModel response)
         {
-            var confCommand = response.Commands.FirstOrDefault(x => x.Type == CommandsType.GetConfiguration);
+            var confCommand = response.Commands.FirstOrDefault(x => x.Type == CommandsType.SetTaxCoreConfiguration);
             if (confCommand == null) return;
             _logger.Write(Log.Info("Audit", "Update configuration", ""));
             var cfg = JsonConvert.DeserializeObject<TaxCoreCfg>(confCommand.Payload);

@@ -82,7 +82,7 @@ namespace PribeTo.LPFR.Api.Poreska
             {
                 _logger.Write(Log.Debug("AuditSender-Audit", "Submit audit package for " + pck.AuditData.Result.InvoiceNumber, "Key(20): " + pck.AuditPackage.Key.Substring(0, 20)));
                 var auditResponse = await _audit.Submit(pck.AuditPackage);
-                if (auditResponse.AuditDataStatus == AuditDataStatus.Approved)
+                if (auditResponse.AuditDataStatus == AuditDataStatus.InvoiceVerified)
                 {
                     _audit.ExecuteCommands(auditResponse);
                     var proofRequest = _audit.CreateProofRequest(_arp);
@@ -95,7 +95,7 @@ namespace PribeTo.LPFR.Api.Poreska
                     else
                     {
                         _auditStorage.DeletePackage(pck.AuditData.Result.InvoiceNumber);
-                        File.Delete($"{State.SettingsJson.StorageRootFolder}\\{State.CertificateDetails.UniqueIdentifier}\\{pck.AuditData.Result.InvoiceNumber}.json");
+                        File.Delete($"{State.SettingsJson.StorageRootFolder}/{State.CertificateDetails.UniqueIdentifier}/{pck.AuditData.Result.InvoiceNumber}.json");
                         State.LastInvoiceNumber = pck.AuditData.Result.InvoiceNumber;
                         State.LastSentPackage = DateTime.Now;
                         _logger.Write(Log.Debug("AuditSender-Audit", "LastInvoiceNumber: " + pck.AuditData.Result.InvoiceNumber, $"Set at: {State.LastSentPackage}"));

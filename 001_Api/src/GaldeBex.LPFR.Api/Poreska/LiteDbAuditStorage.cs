@@ -17,7 +17,7 @@ namespace PribeTo.LPFR.Api.Poreska
         {
             if (state.CertificateDetails != null)
             {
-                _dbPath = state.SettingsJson.StorageRootFolder + state.CertificateDetails.UniqueIdentifier + "\\Audit.sp";
+                _dbPath = state.SettingsJson.StorageRootFolder + state.CertificateDetails.UniqueIdentifier + "/Audit.sp";
                 _connectionString = "Filename=" + _dbPath + "; Connection=Shared;";
             }
         }
@@ -35,7 +35,7 @@ namespace PribeTo.LPFR.Api.Poreska
             using var db = new LiteDatabase(_connectionString);
             var col = db.GetCollection<AuditDataStorage>("auditPackages");
 
-            var packages = col.Find(x => x.PackageStatus == PackageStatus.Pending ||x.PackageStatus == PackageStatus.Paused, 0, Int32.MaxValue).ToList();
+            var packages = col.Find(x => x.PackageStatus == PackageStatus.Created ||x.PackageStatus == PackageStatus.Error, 0, Int32.MaxValue).ToList();
             return packages;
         }
 
@@ -168,7 +168,8 @@ namespace PribeTo.LPFR.Api.Poreska
             
             var col = db.GetCollection<AuditDataStorage>("auditPackages");
 
-            var data = col.Find(x => x.Created <= DateTime.Now.AddDays(-brojDana), 0, Int32.MaxValue);
+            var createdBefore = DateTime.Now.AddDays(-brojDana); // LiteDB drops the minus of -brojDana inside the query
+            var data = col.Find(x => x.Created <= createdBefore, 0, Int32.MaxValue);
 
             return data.Select(ap => NotSentPackageDto.Create(ap.AuditData.Result.InvoiceNumber, ap.Created)).ToList();
         }

@@ -61,7 +61,7 @@ namespace PribeTo.LPFR.Api.Poreska
 
                 #region SDC datum - Ako je poslednji audit paket kreiran nakon trenutnog vremena na SDCu, baca se greska.
 
-                var lastAudit = AuditStorage.GetByStatus(PackageStatus.Pending)
+                var lastAudit = AuditStorage.GetByStatus(PackageStatus.Created)
                     .OrderByDescending(x => x.Created)
                     .FirstOrDefault()?.Created;
 

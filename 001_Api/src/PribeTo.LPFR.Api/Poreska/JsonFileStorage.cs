@@ -43,8 +43,8 @@ namespace PribeTo.LPFR.Api.Poreska
             if (!Directory.Exists(_path + _resultsFolder))
                 Directory.CreateDirectory(_path + _resultsFolder);
 
-            var commandsFile = _path + "\\" + _commandsFolder + "\\" + CommandsFileName;
-            var resultsFile = _path + "\\" + _resultsFolder + "\\" + ResultsFileName;
+            var commandsFile = _path + "/" + _commandsFolder + "/" + CommandsFileName;
+            var resultsFile = _path + "/" + _resultsFolder + "/" + ResultsFileName;
             if (File.Exists(commandsFile))
                 _commands = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Command>>(File.ReadAllText(commandsFile));
 
@@ -67,7 +67,7 @@ namespace PribeTo.LPFR.Api.Poreska
 
             var output = Newtonsoft.Json.JsonConvert.SerializeObject(_results, _options);
 
-            File.WriteAllText(_path + "\\" + _resultsFolder + "\\" + ResultsFileName, output);
+            File.WriteAllText(_path + "/" + _resultsFolder + "/" + ResultsFileName, output);
         }
 
         public List<CommandsStatusResult> LoadResults()
@@ -78,22 +78,22 @@ namespace PribeTo.LPFR.Api.Poreska
         public void SaveConfiguration(string json)
         {
             _logger.Write(Log.Debug("Storage-SaveConfiguration","",""));
-            File.WriteAllText(State.ExecutionPath + "\\Config.json", json);
+            File.WriteAllText(State.ExecutionPath + "/Config.json", json);
         }
 
         public void SaveTaxRates(TaxCoreTaxes taxes)
         {
             _logger.Write(Log.Debug("Storage-TaxRates", "", ""));
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(taxes);
-            File.WriteAllText(State.ExecutionPath + "\\TaxRates.json", json);
+            File.WriteAllText(State.ExecutionPath + "/TaxRates.json", json);
         }
 
         public string LoadTaxRates()
         {
-            if (!File.Exists(State.ExecutionPath + "\\TaxRates.json"))
+            if (!File.Exists(State.ExecutionPath + "/TaxRates.json"))
                 return null;
 
-            var rates = File.ReadAllText(State.ExecutionPath + "\\TaxRates.json");
+            var rates = File.ReadAllText(State.ExecutionPath + "/TaxRates.json");
             return rates;
         }
 
@@ -102,15 +102,15 @@ namespace PribeTo.LPFR.Api.Poreska
             _commands.AddRange(commands);
             
             var output = Newtonsoft.Json.JsonConvert.SerializeObject(_commands, _options);
-            File.WriteAllText(_path + "\\" + _commandsFolder + "\\" + CommandsFileName, output);
+            File.WriteAllText(_path + "/" + _commandsFolder + "/" + CommandsFileName, output);
         }
 
         public string LoadConfiguration()
         {
-            if (!File.Exists(State.ExecutionPath + "\\Config.json"))
+            if (!File.Exists(State.ExecutionPath + "/Config.json"))
                 return null;
 
-            var config = File.ReadAllText(State.ExecutionPath + "\\Config.json");
+            var config = File.ReadAllText(State.ExecutionPath + "/Config.json");
             return config;
         }
     }

@@ -121,7 +121,7 @@ namespace PribeTo.LPFR.Api.Poreska
             try
             {
                 _appState.SetCardReaderService(ReaderService);
-                var httpRequest = (HttpWebRequest)WebRequest.Create("http://devesdc.sandbox.suf.purs.gov.rs:8888/YOUR_ESDC_INSTANCE_ID/api/v3/status");
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.Vsdc + "api/v3/status");
                 httpRequest.Method = "GET";
                 httpRequest.ContentType = "application/json";
                 httpRequest.Headers.Add("Accept", "application/json");

@@ -52,7 +52,7 @@ namespace PribeTo.LPFR.Api.Contracts
                    + " | " + Params;
         }
 
-        public static Log Info(string classMethod, string message, string param)
+        public static Log Info(string classMethod, string message, string param = "")
         {
             return new Log()
             {
