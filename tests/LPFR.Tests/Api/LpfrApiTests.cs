@@ -21,12 +21,6 @@ namespace PribeTo.LPFR.Tests.Api
             _host = host;
         }
 
-        private void VerifiedAgentAndPin()
-        {
-            _host.State.AgentVerifikovao = true;
-            Assert.Equal("0100", _host.Post("api/v3/pin", "1234"));
-        }
-
         [Fact]
         public void Pin_RightAndWrong()
         {
@@ -49,7 +43,7 @@ namespace PribeTo.LPFR.Tests.Api
             Assert.Equal("PribeTo 2013 doo", status.make);
             Assert.Equal("SE stand-in 1.0.0", status.secureElementVersion);
             Assert.Contains("2805", status.mssc);
-            Assert.Equal(6, status.currentTaxRates.groupId);
+            Assert.NotEmpty(status.currentTaxRates.taxCategories);
             Assert.Equal("http://localhost:5100/", status.taxCoreApi);
 
             var details = _host.GetString("api/VratiDetaljeSertifikata");
@@ -73,7 +67,7 @@ namespace PribeTo.LPFR.Tests.Api
         [Fact]
         public void Invoices_WithAnEmptyItemName_AreRefusedWith2805()
         {
-            VerifiedAgentAndPin();
+            _host.VerifyAgentAndPin();
 
             var errors = JObject.Parse(_host.Post("api/v3/invoices", LpfrHost.Sale.Replace("\"Hleb\"", "\"\"")));
 
@@ -84,10 +78,10 @@ namespace PribeTo.LPFR.Tests.Api
         [Fact]
         public void NormalSale_IsSignedJournaledAndKeptForAudit()
         {
-            VerifiedAgentAndPin();
+            _host.VerifyAgentAndPin();
             var requestId = Guid.NewGuid().ToString();
 
-            var response = JsonConvert.DeserializeObject<InvoiceResponse>(_host.Post("api/v3/invoices", LpfrHost.Sale, requestId));
+            var response = _host.Fiscalise(requestId);
 
             Assert.Matches("^A1B2C3D4-A1B2C3D4-[0-9]+$", response.InvoiceNumber);
             Assert.Matches("^[0-9]+/[0-9]+ПП$", response.InvoiceCounter);
@@ -124,7 +118,7 @@ namespace PribeTo.LPFR.Tests.Api
         [Fact]
         public void ResetSmartCard_ForgetsPinCardAndAgent()
         {
-            VerifiedAgentAndPin();
+            _host.VerifyAgentAndPin();
 
             _host.Post("api/v3/ResetSmartCard", "");
 

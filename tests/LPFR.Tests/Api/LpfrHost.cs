@@ -10,6 +10,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PribeTo.LPFR.Api;
 using PribeTo.LPFR.Api.Contracts;
+using PribeTo.LPFR.FiscalDomain.Invoice;
 
 namespace PribeTo.LPFR.Tests.Api
 {
@@ -40,6 +41,16 @@ namespace PribeTo.LPFR.Tests.Api
         }
 
         public string GetString(string path) => CreateClient().GetStringAsync(path).Result;
+
+        /// <summary>The licensed Agent's verification, set on the host's own state (nothing in the product sets it), and the PIN.</summary>
+        public void VerifyAgentAndPin()
+        {
+            State.AgentVerifikovao = true;
+            Xunit.Assert.Equal("0100", Post("api/v3/pin", "1234"));
+        }
+
+        public InvoiceResponse Fiscalise(string requestId) =>
+            Newtonsoft.Json.JsonConvert.DeserializeObject<InvoiceResponse>(Post("api/v3/invoices", Sale, requestId));
 
         public static T Eventually<T>(Func<T> read, Func<T, bool> done, int seconds = 10)
         {
