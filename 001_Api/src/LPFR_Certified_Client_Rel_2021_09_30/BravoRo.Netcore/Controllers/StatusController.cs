@@ -23,6 +23,7 @@ namespace PribeTo.LPFR.Api.Controllers
         }
 
         [HttpGet]
+        [HttpGet("/GetStatus")]
         public TaxCoreStatus Status()
         {
             try
