@@ -89,7 +89,7 @@ namespace PribeTo.LPFR.Tests.Api
             Assert.Equal(220m, response.TotalAmount);
             Assert.Equal(new[] { ("Ђ", 16.67m), ("Е", 10.91m) }, response.TaxItems.Select(t => (t.Label, t.Amount)));
             Assert.Contains("Укупан износ:                     220,00", response.Journal);
-            Assert.Contains("ПФР број рачуна:    " + response.InvoiceNumber, response.Journal);
+            Assert.Matches("\r\nПФР број рачуна: +" + response.InvoiceNumber + "\r\n", response.Journal);
             Assert.Equal("iVBORw0KGgo", response.VerificationQRCode.Substring(0, 11));
             Assert.StartsWith("http://127.0.0.1:5100/v/?vl=", response.VerificationUrl);
             var urlData = Convert.FromBase64String(HttpUtility.UrlDecode(response.VerificationUrl.Split("vl=")[1]));

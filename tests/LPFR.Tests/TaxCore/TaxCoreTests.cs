@@ -43,6 +43,7 @@ namespace PribeTo.LPFR.Tests.TaxCore
         public void AuditService_SendsThePackagesExecutesTheCommandsAndEndsTheAudit_ARefusedPackageStays()
         {
             _host.VerifyAgentAndPin();
+            _host.State.Configuration.EnvironmentName = "before the audit";
             var started = DateTime.Now;
             var storage = _host.Get<IAuditStorage>();
             var first = _host.Fiscalise("first");

@@ -9,7 +9,7 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
     /// Sends the audit packages every period; a fiscalisation stops it (ending an open audit) and starts it again.
     /// The registered semaphore keeps a tick and a stop apart.
     /// </summary>
-    public sealed class AuditService
+    public sealed class AuditService : IDisposable
     {
         private static readonly TimeSpan Period = TimeSpan.FromSeconds(15);
         private readonly AuditPackageSender _sender;
@@ -28,6 +28,12 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
             _stopped = false;
             if (_timer == null)
                 _timer = new Timer(_ => Tick(), null, Period, Period);
+        }
+
+        // the container disposes it with the host: no tick after the LPFR stops
+        public void Dispose()
+        {
+            _timer?.Dispose();
         }
 
         public void StopRecurringTask()

@@ -9,7 +9,7 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
     /// At its start and every period copies the log into the backup folder under a dated name
     /// and deletes the archived logs older than the log time limit.
     /// </summary>
-    public sealed class MaintenanceService
+    public sealed class MaintenanceService : IDisposable
     {
         private static readonly TimeSpan Period = TimeSpan.FromDays(1);
         private const string ArchivePattern = "PribeTo.LPFR.*.log";
@@ -27,6 +27,12 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
         {
             _timer?.Dispose();
             _timer = new Timer(_ => Maintain(), null, TimeSpan.Zero, Period);
+        }
+
+        // the container disposes it with the host: no tick after the LPFR stops
+        public void Dispose()
+        {
+            _timer?.Dispose();
         }
 
         private void Maintain()

@@ -9,7 +9,7 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
     /// <summary>
     /// Fetches the tax rates from TaxCore at its start and every period, and stores and sets them as Startup does.
     /// </summary>
-    public sealed class TaxUpdateService
+    public sealed class TaxUpdateService : IDisposable
     {
         private static readonly TimeSpan Period = TimeSpan.FromHours(1);
         private readonly ITaxCoreApi _api;
@@ -30,6 +30,12 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
         {
             _timer?.Dispose();
             _timer = new Timer(_ => Update(), null, TimeSpan.Zero, Period);
+        }
+
+        // the container disposes it with the host: no tick after the LPFR stops
+        public void Dispose()
+        {
+            _timer?.Dispose();
         }
 
         private void Update()

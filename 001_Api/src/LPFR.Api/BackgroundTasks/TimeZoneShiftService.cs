@@ -33,7 +33,7 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
     }
 
     /// <summary>Runs the registered <see cref="IRuntimeServiceActivator"/> at its start and every period.</summary>
-    public sealed class TimeZoneShiftService
+    public sealed class TimeZoneShiftService : IDisposable
     {
         private static readonly TimeSpan Period = TimeSpan.FromMinutes(1);
         private readonly IRuntimeServiceActivator _activator;
@@ -50,6 +50,12 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
         {
             _timer?.Dispose();
             _timer = new Timer(_ => Run(), null, TimeSpan.Zero, Period);
+        }
+
+        // the container disposes it with the host: no tick after the LPFR stops
+        public void Dispose()
+        {
+            _timer?.Dispose();
         }
 
         private void Run()
