@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using PribeTo.LPFR.Api.Contracts;
 
 namespace PribeTo.LPFR.Api.BackgroundTasks
@@ -33,41 +32,19 @@ namespace PribeTo.LPFR.Api.BackgroundTasks
     }
 
     /// <summary>Runs the registered <see cref="IRuntimeServiceActivator"/> at its start and every period.</summary>
-    public sealed class TimeZoneShiftService : IDisposable
+    public sealed class TimeZoneShiftService : RecurringTask
     {
         private static readonly TimeSpan Period = TimeSpan.FromMinutes(1);
         private readonly IRuntimeServiceActivator _activator;
-        private readonly ILogger _logger;
-        private Timer _timer;
 
-        public TimeZoneShiftService(IRuntimeServiceActivator activator, ILogger logger)
+        public TimeZoneShiftService(IRuntimeServiceActivator activator, ILogger logger) : base(Period, logger)
         {
             _activator = activator ?? throw new ArgumentNullException(nameof(activator));
-            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         }
 
-        public void StartRecurringTask()
+        protected override void Run()
         {
-            _timer?.Dispose();
-            _timer = new Timer(_ => Run(), null, TimeSpan.Zero, Period);
-        }
-
-        // the container disposes it with the host: no tick after the LPFR stops
-        public void Dispose()
-        {
-            _timer?.Dispose();
-        }
-
-        private void Run()
-        {
-            try
-            {
-                _activator.Run();
-            }
-            catch (Exception e)
-            {
-                _logger.Write(Log.Error("TimeZoneShiftService", "Time zone shift failed", e.Message));
-            }
+            _activator.Run();
         }
     }
 }
