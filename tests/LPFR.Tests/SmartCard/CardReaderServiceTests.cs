@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using PCSC;
+using PribeTo.LPFR.Api.Utils;
 using PribeTo.LPFR.FiscalDomain.Audit;
 using PribeTo.SmartCardReader.Services;
 using Xunit;
@@ -15,8 +16,7 @@ namespace PribeTo.LPFR.Tests.SmartCard
     {
         private static CardReaderService Card() => new CardReaderService(new ApduCommandService(new ContextFactory()));
 
-        private static ulong Sum(CardReaderService card) =>
-            BitConverter.ToUInt64(new byte[1].Concat(card.GetAmountStatus().Take(7)).Reverse().ToArray());
+        private static ulong Sum(CardReaderService card) => ByteUtil.From7Bytes(card.GetAmountStatus().Take(7).ToArray());
 
         private static int Int(byte[] answer, int at) => BitConverter.ToInt32(answer.Skip(at).Take(4).Reverse().ToArray());
 
@@ -24,10 +24,10 @@ namespace PribeTo.LPFR.Tests.SmartCard
         private static byte[] Payload(byte invoiceType, ulong amount)
         {
             var payload = new byte[66];
-            BitConverter.GetBytes(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()).Reverse().ToArray().CopyTo(payload, 0);
+            ByteUtil.DtCounterToByteArray((ulong)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()).CopyTo(payload, 0);
             System.Text.Encoding.ASCII.GetBytes("100000001").CopyTo(payload, 19);
             payload[48] = invoiceType;
-            BitConverter.GetBytes(amount * 10000).Reverse().Skip(1).ToArray().CopyTo(payload, 50);
+            ByteUtil.ConvertAmountToUInt64_7_ByteBigEndianArray(amount).CopyTo(payload, 50);
             payload[57] = 1;
             return payload;
         }
