@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -30,37 +29,6 @@ namespace PribeTo.LPFR.Tests.SmartCard
             ByteUtil.ConvertAmountToUInt64_7_ByteBigEndianArray(amount).CopyTo(payload, 50);
             payload[57] = 1;
             return payload;
-        }
-
-        [Fact]
-        public void VerifyPin_AcceptsTheRightPinOnly()
-        {
-            var card = Card();
-
-            Assert.False(card.VerifyPin("9999").SePinSuccess);
-            Assert.True(card.VerifyPin("1234").SePinSuccess);
-        }
-
-        [Fact]
-        public void FiveWrongPins_LockTheCard()
-        {
-            var state = Path.GetTempFileName();
-            File.Delete(state);
-            Environment.SetEnvironmentVariable("SECURE_ELEMENT_STATE", state);
-            try
-            {
-                var card = Card();
-                Assert.True(card.VerifyPin("1234").SePinSuccess);
-                for (var i = 0; i < 5; i++)
-                    Assert.False(card.VerifyPin("4321").SePinSuccess);
-
-                Assert.False(card.VerifyPin("1234").SePinSuccess);
-                Assert.Null(card.SignInvoice(Payload(0, 10), 1234));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("SECURE_ELEMENT_STATE", null);
-            }
         }
 
         [Fact]

@@ -309,7 +309,7 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
             return crtice;
         }
 
-        public static string VratiPaymentType(int ef)
+        public static string VratiTipPlacanja(int ef)
         {
             string nacinPlacanja = "";
 

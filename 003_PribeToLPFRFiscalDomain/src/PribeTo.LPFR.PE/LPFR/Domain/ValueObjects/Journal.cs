@@ -102,7 +102,7 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
             foreach (Payments item in requestDto.Payment)
             {
                 uplaceniIznos += item.Amount;
-                sb.Append(JournalHelper.VratiNastavakTeksta(ConvertLatinToCyrillic(JournalHelper.VratiPaymentType(item.PaymentType) + ":"), item.Amount.ToString("N2", this.myCIintl)));
+                sb.Append(JournalHelper.VratiNastavakTeksta(ConvertLatinToCyrillic(JournalHelper.VratiTipPlacanja(item.PaymentType) + ":"), item.Amount.ToString("N2", this.myCIintl)));
                 sb.Append(newLine);
             }
             if (requestDto.TransactionType == (int)TransactionType.Sale)
