@@ -71,12 +71,6 @@ namespace Fennonia.TELREVAN.Agent.Tests
             Assert.EndsWith("-novi", File.ReadAllLines(path).Single());
         }
 
-        [Fact]
-        public void StartovanLPFR_IsFalseWhenNoLpfrRuns()
-        {
-            Assert.False(new StartStopLPFR().StartovanLPFR());
-        }
-
         private static bool Listening(int port)
         {
             try
@@ -97,12 +91,17 @@ namespace Fennonia.TELREVAN.Agent.Tests
             return condition();
         }
 
+        // tests/Agent.Tests/bin/<Configuration>/net48/ -> <project>/bin/<Configuration>/net10.0/
+        private static string BuildOutput(string project)
+        {
+            var output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            return Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, project, "bin", output.Parent.Name, "net10.0");
+        }
+
         [Fact]
         public void ApiController_StartsAndStopsItsProgramThroughDotnet()
         {
-            // tests/Agent.Tests/bin/<Configuration>/net48/ -> stubs/TaxCore/bin/<Configuration>/net10.0/
-            var output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            var standIn = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "TaxCore", "bin", output.Parent.Name, "net10.0", "TaxCore.StandIn.dll");
+            var standIn = Path.Combine(BuildOutput("stubs/TaxCore"), "TaxCore.StandIn.dll");
             var controller = new ApiController($"\"{standIn}\" 5198");
 
             controller.Start();
@@ -110,6 +109,35 @@ namespace Fennonia.TELREVAN.Agent.Tests
 
             controller.Stop();
             Assert.True(Eventually(() => !Listening(5198)));
+        }
+
+        [Fact]
+        public void StartujLPFR_StartsTheInstalledLpfrAndStopirajLPFR_StopsIt()
+        {
+            // behind the licence: the test's own calls do what Start and Stop do in the window with a valid licence
+            var lpfr = BuildOutput("001_Api/src");
+            var install = Path.Combine(Path.GetPathRoot(lpfr), "startpetrollpfr");
+            foreach (var file in Directory.GetFiles(lpfr, "*", SearchOption.AllDirectories))
+            {
+                var target = install + file.Substring(lpfr.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+            File.Copy(Path.Combine(lpfr, "PribeTo.LPFR.Api"), Path.Combine(install, "PribeTo.LPFR.Api.exe"), true);
+            var agent = new StartStopLPFR();
+            try
+            {
+                agent.StartujLPFR();
+                Assert.True(agent.StartovanLPFR());
+
+                agent.StopirajLPFR();
+                Assert.True(Eventually(() => !agent.StartovanLPFR()));
+            }
+            finally
+            {
+                if (agent.StartovanLPFR())
+                    agent.StopirajLPFR();
+            }
         }
     }
 }
