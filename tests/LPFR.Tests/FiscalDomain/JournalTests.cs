@@ -71,7 +71,7 @@ namespace PribeTo.LPFR.Tests.FiscalDomain
             Assert.Equal("Реф. број:           AAAA1111-AAAA1111-7", l[7]);
             Assert.Equal("Реф. време:          2026-12-01T10:00:00", l[8]);
             Assert.Equal("-----------ПРОМЕТ РЕФУНДАЦИЈА-----------", l[9]);
-            Assert.Equal("           50,00      2,00        -100,00", l[14]);
+            Assert.Equal("           50,00      2,00       -100,00", l[14]);
             Assert.DoesNotContain(l, x => x.StartsWith("Повраћај:"));
         }
 

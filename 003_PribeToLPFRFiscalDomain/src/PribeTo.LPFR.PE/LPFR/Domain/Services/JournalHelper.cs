@@ -103,7 +103,7 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
             if (requestTransactionType == (int)TransactionType.Sale)
                 return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.ToString().Count()) + totalAmount;
             else
-                return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.ToString().Count()) + "-" + totalAmount;
+                return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.ToString().Count() - 1) + "-" + totalAmount;
         }
 
         public static string VratiSpaceCena(int cenabrstring)
