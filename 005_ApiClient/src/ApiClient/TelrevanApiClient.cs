@@ -43,8 +43,8 @@ namespace Fennonia.TELREVAN.ApiClient
             var req = new RestRequest("/" + apiMethod);
             var res = TelrevanClient.Execute(req);
 
-            if (res.StatusCode == HttpStatusCode.BadRequest)
-                throw new Exception(res.ErrorException?.Message);
+            if (!res.IsSuccessful)
+                throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
 
             return res.Content != null ? JsonConvert.DeserializeObject<T>(res.Content) : new T();
         }
@@ -85,8 +85,8 @@ namespace Fennonia.TELREVAN.ApiClient
             try
             {
                 var res = TelrevanClient.Post(req);
-                if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.Content);
+                if (!res.IsSuccessful)
+                    throw new Exception(res.ErrorException?.Message ?? res.Content);
                 return res.Content != null ? JsonConvert.DeserializeObject<InvoiceResponse>(res.Content) : null;
             }
             catch (Exception exception)
@@ -106,8 +106,8 @@ namespace Fennonia.TELREVAN.ApiClient
             try
             {
                 var res = TelrevanClient.Get(req);
-                if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message);
+                if (!res.IsSuccessful)
+                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
                 return res.Content != null ? res.Content.ToString() : null;
             }
             catch (Exception exception)
@@ -143,8 +143,8 @@ namespace Fennonia.TELREVAN.ApiClient
             try
             {
                 var res = TelrevanClient.Post(req);
-                if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message);
+                if (!res.IsSuccessful)
+                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
                 return res.Content != null ? res.Content : null;
             }
             catch (Exception exception)
@@ -164,8 +164,8 @@ namespace Fennonia.TELREVAN.ApiClient
             try
             {
                 var res = TelrevanClient.Get(req);
-                if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message);
+                if (!res.IsSuccessful)
+                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
                 return res.Content != null ? res.Content : null;
             }
             catch (Exception exception)
@@ -186,7 +186,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Get(req);
                 if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message);
+                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
                 if (res.StatusCode == HttpStatusCode.OK)
                     return "Ok";
             }
@@ -208,7 +208,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Get(req);
                 if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message);
+                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
                 if (res.StatusCode == HttpStatusCode.OK)
                     return "Ok";
             }
@@ -230,7 +230,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Post(req);
                 if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message);
+                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
                 if (res.StatusCode == HttpStatusCode.OK)
                     return "Ok";
             }

@@ -62,6 +62,12 @@ namespace PribeTo.LPFR.Tests.ApiClient
             }, "request-1"));
             Assert.Equal("\"Agent nije verifikovan\"", refused.Message);
 
+            var rates = _host.State.TaxRates;
+            _host.State.TaxRates = null;
+            Assert.StartsWith("500", Assert.Throws<Exception>(() => _client.GetStatus()).Message);
+            Assert.StartsWith("500", Assert.Throws<Exception>(() => _client.VratiStatus()).Message);
+            _host.State.TaxRates = rates;
+
             _client.ResetSmartCard();
             Assert.True(_client.GetStatus().isPinRequired);
         }
