@@ -92,7 +92,7 @@ namespace PribeTo.LPFR.Api.Utils
 
             var tokenObject = JsonConvert.DeserializeObject<dynamic>(tokenResult);
             var token = (string)tokenObject.token;
-            DateTime expiresAt = DateTime.Parse(tokenObject.expiresAt.ToString(), CultureInfo.InvariantCulture);
+            DateTime expiresAt = DateTime.Parse(tokenObject.expiresAt.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 
             Token = new AuthToken(token, expiresAt);
 

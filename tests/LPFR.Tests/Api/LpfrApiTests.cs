@@ -107,6 +107,11 @@ namespace PribeTo.LPFR.Tests.Api
             Assert.Equal(response.InvoiceNumber, byRequestId.InvoiceNumber);
             Assert.Contains(response.InvoiceNumber, _host.GetString("racuni/0"));
             Assert.DoesNotContain(response.InvoiceNumber, _host.GetString("racuni/1"));
+
+            LpfrHost.Eventually(() => _host.State.SdcDateTime, sdc => sdc > stored.Created); // the SDC clock steps whole seconds
+            var withoutOptions = JsonConvert.DeserializeObject<InvoiceResponse>(_host.Post("api/v3/invoices",
+                LpfrHost.Sale.Replace(@"""options"":{""omitQRCodeGen"":""0"",""omitTextualRepresentation"":""0""},", "")));
+            Assert.Equal("iVBORw0KGgo", withoutOptions.VerificationQRCode.Substring(0, 11));
         }
 
         [Fact]

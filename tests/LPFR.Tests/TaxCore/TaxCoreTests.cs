@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
@@ -60,6 +61,14 @@ namespace PribeTo.LPFR.Tests.TaxCore
             });
             Assert.NotEqual(0UL, CardSum());
 
+            // an invoice refused for a wrong PIN tries it once, so the card stays open, and lets the audit go on
+            var last = storage.GetAll().Max(x => x.Created);
+            LpfrHost.Eventually(() => _host.State.SdcDateTime, sdc => sdc > last);
+            _host.State.Pin = "9999";
+            Assert.Equal("1500", _host.Post("api/v3/invoices", LpfrHost.Sale));
+            Assert.Equal("0100", _host.Post("api/v3/pin", "1234"));
+            _host.Get<IAudit>().ExecuteCommands(new AuditResponseModel { AuditDataStatus = AuditDataStatus.InvoiceVerified }); // no commands: logged, the LPFR goes on
+
             var left = LpfrHost.Eventually(() => storage.GetAll(), all => all.Count == 1 && CardSum() == 0, 60);
 
             Assert.Equal(forged.Result.InvoiceNumber, Assert.Single(left).AuditData.Result.InvoiceNumber);
@@ -80,7 +89,11 @@ namespace PribeTo.LPFR.Tests.TaxCore
             var api = _host.Get<ITaxCoreApi>();
 
             state.Token = null;
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sr-Latn-RS");
             var token = state.GetToken();
+            CultureInfo.CurrentCulture = culture;
+            Assert.InRange(token.ExpireAt, DateTime.Now.AddMinutes(59), DateTime.Now.AddMinutes(61));
             Assert.Same(token, state.GetToken());
             Assert.NotNull(api.Configuration().Result);
 

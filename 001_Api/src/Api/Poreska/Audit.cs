@@ -103,19 +103,26 @@ namespace PribeTo.LPFR.Api.Poreska
         }
         public async void ExecuteCommands(AuditResponseModel response)
         {
-            _logger.Write(Log.Info("Audit-ExecuteCommands", "Start", ""));
-            var results = Execute(response.Commands);
-            _logger.Write(Log.Debug("Audit-ExecuteCommands", "Results", JsonConvert.SerializeObject(results)));
-            UpdateConfiguration(response);
-            var resultsToSave = await _api.Notify(results);
-            List<Command> notSaved = response.Commands.Where(c => resultsToSave.Select(x => x.CommandId).Contains(c.CommandId)).ToList();
-            if(notSaved.Count > 0)
+            try
             {
-                _logger.Write(Log.Info("Audit-ExecuteCommands", "Not executed commands", JsonConvert.SerializeObject(notSaved) ?? ""));
-                _storage.SaveCommands(notSaved);
-                _storage.SaveResults(resultsToSave);
+                _logger.Write(Log.Info("Audit-ExecuteCommands", "Start", ""));
+                var results = Execute(response.Commands);
+                _logger.Write(Log.Debug("Audit-ExecuteCommands", "Results", JsonConvert.SerializeObject(results)));
+                UpdateConfiguration(response);
+                var resultsToSave = await _api.Notify(results);
+                List<Command> notSaved = response.Commands.Where(c => resultsToSave.Select(x => x.CommandId).Contains(c.CommandId)).ToList();
+                if(notSaved.Count > 0)
+                {
+                    _logger.Write(Log.Info("Audit-ExecuteCommands", "Not executed commands", JsonConvert.SerializeObject(notSaved) ?? ""));
+                    _storage.SaveCommands(notSaved);
+                    _storage.SaveResults(resultsToSave);
+                }
+                _logger.Write(Log.Info("Audit-ExecuteCommands", "End", ""));
             }
-            _logger.Write(Log.Info("Audit-ExecuteCommands", "End", ""));
+            catch (Exception e)
+            {
+                _logger.Write(Log.Error("Audit-ExecuteCommands", "Message: " + e.Message, "Stack trace: " + e.StackTrace));
+            }
         }
 
         private void UpdateConfiguration(AuditResponseModel response)

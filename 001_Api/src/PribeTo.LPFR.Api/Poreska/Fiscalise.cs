@@ -175,7 +175,7 @@ namespace PribeTo.LPFR.Api.Poreska
             }
             if (invoiceRequest.Options == null)
             {
-                response.VerificationQRCode = "null";
+                response.VerificationQRCode = ByteUtil.ImageToBase64(ApiUtil.CreateQrCode(response.VerificationUrl));
             }
 
             if (invoiceRequest.Options != null)
@@ -231,8 +231,8 @@ namespace PribeTo.LPFR.Api.Poreska
         private void ThrowIfNotValidPin(ICardReaderService cardReader)
         {
             var count = 0;
-            while (count < 5)
-            {// 5 pokusaja za proveru pin-a
+            while (count < 1)
+            {// jedan pokusaj: svaki pogresan pin trosi pokusaje kartice
                 count++;
                 var result = cardReader.VerifyPin(State.Pin);
                 if (result.SePinSuccess)

@@ -43,7 +43,7 @@ namespace PribeTo.LPFR.Api.Poreska
                     var json = JsonConvert.SerializeObject(request);
                     streamWriter.Write(json);
                 }
-                var response = await httpRequest.GetResponseAsync();
+                using var response = await httpRequest.GetResponseAsync();
                 var httpResponse = (HttpWebResponse)response;
                 return httpResponse.StatusCode == HttpStatusCode.OK;
             }
@@ -71,7 +71,7 @@ namespace PribeTo.LPFR.Api.Poreska
                     var json = JsonConvert.SerializeObject(request.Success);
                     streamWriter.Write(json);
                 }
-                var response = await httpRequest.GetResponseAsync();
+                using var response = await httpRequest.GetResponseAsync();
                 var httpResponse = (HttpWebResponse)response;
 
                 _logger.Write(Log.Info("TaxCoreApi-NotifyCommand", $"Status code: {httpResponse.StatusCode}", $"CommandId: {request.CommandId}"));
@@ -282,7 +282,8 @@ namespace PribeTo.LPFR.Api.Poreska
                 var ipEndPoint = new IPEndPoint(addresses[0], 123);
 
                 //Connect to the NTP server
-                var socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+                using var socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+                socket.ReceiveTimeout = 3000;
 
                 socket.Connect(ipEndPoint);
 

@@ -77,6 +77,7 @@ namespace PribeTo.LPFR.Api.Controllers
                 return BadRequest("Istekao sertifikat na kartici");
             }
 
+            var auditStopped = false;
             try
             {
                 string jsonString = Convert.ToString(request);
@@ -101,6 +102,7 @@ namespace PribeTo.LPFR.Api.Controllers
                 var invoiceRequest = SdcRequestMapper.Map(sdcRequest);
                 _logger.Write(Log.Info($"$$$$Stopping audit process.", "", ""));
                 _auditService.StopRecurringTask();
+                auditStopped = true;
                 _logger.Write(Log.Info($"Fiscalise executing...", "", ""));
                 var fiscalise = new Poreska.Fiscalise(State, _cardReaderService, _audit, _auditStorage, _helper,
                     _logger);
@@ -134,6 +136,8 @@ namespace PribeTo.LPFR.Api.Controllers
             {
                 _logger.Write(Log.Error($"InvoicesController", "Invoice generation failed.", e.Message));
                 _logger.Write(Log.Error($"InvoicesController", "Stack trace.", e.StackTrace));
+                if (auditStopped)
+                    _auditService.StartRecurringTask();
                 return BadRequest(e.Message.Contains("Pin not verified") ? "1500" : e.Message);
             }
         }

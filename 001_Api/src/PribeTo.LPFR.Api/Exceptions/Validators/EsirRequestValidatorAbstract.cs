@@ -190,7 +190,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           string property="";
           string error="";
-          if (request.Options.Count == 1)
+          if (request.Options.Count >= 1)
           {
             foreach (var item in request.Options)
             {
@@ -368,7 +368,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       {
         var myStringArray = request.referentDocumentNumber.Split('-').ToArray();
 
-        if (myStringArray[0].Length!=8 && myStringArray[1].Length!=8)
+        if (myStringArray.Length < 2 || myStringArray[0].Length!=8 || myStringArray[1].Length!=8)
         {
           var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2806" } } } };
 
