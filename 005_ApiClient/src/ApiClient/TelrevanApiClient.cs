@@ -44,9 +44,15 @@ namespace Fennonia.TELREVAN.ApiClient
             var res = TelrevanClient.Execute(req);
 
             if (!res.IsSuccessful)
-                throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
+                throw new Exception(OpisGreske(res));
 
             return res.Content != null ? JsonConvert.DeserializeObject<T>(res.Content) : new T();
+        }
+
+        /// <summary>Opis neuspelog poziva: greška veze, ili status i telo odgovora</summary>
+        private static string OpisGreske(IRestResponse res)
+        {
+            return res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}";
         }
 
         /// <summary>Šalje zahtev za status Agenta</summary>
@@ -107,7 +113,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Get(req);
                 if (!res.IsSuccessful)
-                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
+                    throw new Exception(OpisGreske(res));
                 return res.Content != null ? res.Content.ToString() : null;
             }
             catch (Exception exception)
@@ -144,7 +150,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Post(req);
                 if (!res.IsSuccessful)
-                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
+                    throw new Exception(OpisGreske(res));
                 return res.Content != null ? res.Content : null;
             }
             catch (Exception exception)
@@ -165,7 +171,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Get(req);
                 if (!res.IsSuccessful)
-                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
+                    throw new Exception(OpisGreske(res));
                 return res.Content != null ? res.Content : null;
             }
             catch (Exception exception)
@@ -186,7 +192,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Get(req);
                 if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
+                    throw new Exception(OpisGreske(res));
                 if (res.StatusCode == HttpStatusCode.OK)
                     return "Ok";
             }
@@ -208,7 +214,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Get(req);
                 if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
+                    throw new Exception(OpisGreske(res));
                 if (res.StatusCode == HttpStatusCode.OK)
                     return "Ok";
             }
@@ -230,7 +236,7 @@ namespace Fennonia.TELREVAN.ApiClient
             {
                 var res = TelrevanClient.Post(req);
                 if (res.StatusCode == HttpStatusCode.BadRequest)
-                    throw new Exception(res.ErrorException?.Message ?? $"{(int)res.StatusCode} {res.Content}");
+                    throw new Exception(OpisGreske(res));
                 if (res.StatusCode == HttpStatusCode.OK)
                     return "Ok";
             }

@@ -230,15 +230,11 @@ namespace PribeTo.LPFR.Api.Poreska
         #region Pin
         private void ThrowIfNotValidPin(ICardReaderService cardReader)
         {
-            var count = 0;
-            while (count < 1)
-            {// jedan pokusaj: svaki pogresan pin trosi pokusaje kartice
-                count++;
-                var result = cardReader.VerifyPin(State.Pin);
-                if (result.SePinSuccess)
-                {
-                    return;
-                }
+            // jedan pokusaj: svaki pogresan pin trosi pokusaje kartice
+            var result = cardReader.VerifyPin(State.Pin);
+            if (result.SePinSuccess)
+            {
+                return;
             }
             throw new ArgumentException("Pin not verified");
         }

@@ -190,23 +190,20 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           string property="";
           string error="";
-          if (request.Options.Count >= 1)
+          foreach (var item in request.Options)
           {
-            foreach (var item in request.Options)
-            {
-              string key = item.Key;
-              string value = item.Value;
+            string key = item.Key;
+            string value = item.Value;
 
-              if (string.IsNullOrEmpty(value)==true)
-                {
-                error = "2800";
-                  property = "options."+key;
-                }
-                if (value!="0" && value!="1")
-                {
-                property = "options." + key;
-                error = "2805";
+            if (string.IsNullOrEmpty(value)==true)
+              {
+              error = "2800";
+                property = "options."+key;
               }
+              if (value!="0" && value!="1")
+              {
+              property = "options." + key;
+              error = "2805";
             }
           }
           
