@@ -115,7 +115,7 @@ namespace Fennonia.TELREVAN.Agent.Tests
         public void StartujLPFR_StartsTheInstalledLpfrAndStopirajLPFR_StopsIt()
         {
             // behind the licence: the test's own calls do what Start and Stop do in the window with a valid licence
-            var lpfr = BuildOutput("001_Api/src");
+            var lpfr = BuildOutput("src/PribeTo.LPFR.Api");
             var install = Path.Combine(Path.GetPathRoot(lpfr), "startpetrollpfr");
             foreach (var file in Directory.GetFiles(lpfr, "*", SearchOption.AllDirectories))
             {
