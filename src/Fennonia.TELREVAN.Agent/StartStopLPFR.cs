@@ -11,9 +11,9 @@ namespace Fennonia.TELREVAN.Agent
     {
         public void StopirajLPFR()
         {
-            Process[] AssortProcess = Process.GetProcessesByName ("pribeto.lpfr.api");
-            if (AssortProcess.Count() > 0)
-            { foreach (Process proc in AssortProcess)
+            Process[] lpfrProcesi = Process.GetProcessesByName ("pribeto.lpfr.api");
+            if (lpfrProcesi.Count() > 0)
+            { foreach (Process proc in lpfrProcesi)
                 {
                     proc.Kill();
                 }
@@ -30,8 +30,8 @@ namespace Fennonia.TELREVAN.Agent
         {
             try
             {
-                Process[] AssortProcess = Process.GetProcessesByName("pribeto.lpfr.api");
-                if (AssortProcess.Count() == 0)
+                Process[] lpfrProcesi = Process.GetProcessesByName("pribeto.lpfr.api");
+                if (lpfrProcesi.Count() == 0)
                 {
 
                     string putanja = AppDomain.CurrentDomain.BaseDirectory;
@@ -62,8 +62,8 @@ namespace Fennonia.TELREVAN.Agent
         {
                     
 
-            Process[] AssortProcess = Process.GetProcessesByName("pribeto.lpfr.api");
-            if (AssortProcess.Count() > 0)
+            Process[] lpfrProcesi = Process.GetProcessesByName("pribeto.lpfr.api");
+            if (lpfrProcesi.Count() > 0)
             {
                 return true;
 

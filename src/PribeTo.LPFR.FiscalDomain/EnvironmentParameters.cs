@@ -22,7 +22,7 @@ namespace PribeTo.LPFR.FiscalDomain
 
         public string NtpServer { get; set; }
 
-        public List<string> SListupportedLanguages { get; set; }
+        public List<string> SupportedLanguages { get; set; }
     }
 
     public sealed class Endpoints

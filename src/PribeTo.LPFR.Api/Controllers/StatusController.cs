@@ -53,9 +53,9 @@ namespace PribeTo.LPFR.Api.Controllers
                     sdcDateTime = State.SdcDateTime,
                     taxCoreApi = certDetails.ApiUrl
                 };
-                var jsonNzn = Newtonsoft.Json.JsonConvert.SerializeObject(status);
+                var statusJson = Newtonsoft.Json.JsonConvert.SerializeObject(status);
                 _logger.Write(Log.Debug($"StatusController", "LpfrStatus",
-                    Newtonsoft.Json.JsonConvert.SerializeObject(jsonNzn)));
+                    Newtonsoft.Json.JsonConvert.SerializeObject(statusJson)));
                 return status;
             }
             catch(Exception ex)

@@ -55,9 +55,9 @@ namespace PribeTo.LPFR.Api.Controllers
                 taxCoreStatus.supportedLanguages = new System.Collections.Generic.List<string>() { "sr-Latn-RS" };
                 taxCoreStatus.isPinRequired = !State.PinVerified;
 
-                var jsonNzn = Newtonsoft.Json.JsonConvert.SerializeObject(taxCoreStatus);
+                var statusJson = Newtonsoft.Json.JsonConvert.SerializeObject(taxCoreStatus);
                 _logger.Write(Log.Debug($"StatusController", "TaxCoreStatus",
-                    Newtonsoft.Json.JsonConvert.SerializeObject(jsonNzn)));
+                    Newtonsoft.Json.JsonConvert.SerializeObject(statusJson)));
 
                 return taxCoreStatus;
             }

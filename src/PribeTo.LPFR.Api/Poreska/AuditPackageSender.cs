@@ -46,13 +46,13 @@ namespace PribeTo.LPFR.Api.Poreska
                     return;
                 }
                 var responseStatusIsError = validData.Where(x => x.PackageStatus == PackageStatus.Error).ToList();
-                var newPackageCount = responseStatusIsError.Count;
+                var errorPackageCount = responseStatusIsError.Count;
                 var createdPackages = validData.Where(x => x.PackageStatus == PackageStatus.Created).ToList();
                 responseStatusIsError.AddRange(createdPackages);
                 var both = responseStatusIsError;
                 if (both.Count == 0)
                     return;
-                _logger.Write(Log.Info("AuditSender-SendData", $"Sending {createdPackages.Count} 'Created' and {newPackageCount} 'Error' packages", ""));
+                _logger.Write(Log.Info("AuditSender-SendData", $"Sending {createdPackages.Count} 'Created' and {errorPackageCount} 'Error' packages", ""));
                 both.ForEach(x =>
                 {
                     x.PackageStatus = PackageStatus.Sending;

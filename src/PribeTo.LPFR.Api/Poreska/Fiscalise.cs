@@ -19,7 +19,7 @@ namespace PribeTo.LPFR.Api.Poreska
         private readonly ISmartCardHelper _helper;
         private readonly ILogger _logger;
 
-        #region utor
+        #region ctor
 
         public Fiscalise(IAppState state, ICardReaderService cardReaderService, IAudit audit, IAuditStorage auditStorage, ISmartCardHelper helper, ILogger logger)
         {
@@ -51,7 +51,7 @@ namespace PribeTo.LPFR.Api.Poreska
 
                 #region cita se trenutna suma za sve do sada obradjene fakture i poredi sa limitom za procenat
 
-                if (State.SettingsJson.CheckLimit && ByteUtil.SumToLimitRatio(_cardReaderService, out var brojac, out var suma) > 75.00m)
+                if (State.SettingsJson.CheckLimit && ByteUtil.SumToLimitRatio(_cardReaderService, out var suma, out var limit) > 75.00m)
                 {
                     State.AuditRequired = true;                                                             // za sva dalja slanja paketa
                     throw new ArgumentException("Sum of all invoices greater than 75% of the max limit."); // za ovu fakturu

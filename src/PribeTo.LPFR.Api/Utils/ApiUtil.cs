@@ -87,8 +87,8 @@ namespace PribeTo.LPFR.Api.Utils
                     {
                         TaxItem taxItem = taxItems.FirstOrDefault(x => x.Label == label);
                         decimal rate =(decimal)taxCategories.FirstOrDefault(x => x.Label == label).TaxRate.rate;
-                        List<double> allRates1 = taxCategories.Where(tr => item.Labels.Contains(tr.Label)).Select(tr => tr.TaxRate.rate).ToList();
-                        decimal rateSum = (decimal)allRates1.Sum();
+                        List<double> allRates = taxCategories.Where(tr => item.Labels.Contains(tr.Label)).Select(tr => tr.TaxRate.rate).ToList();
+                        decimal rateSum = (decimal)allRates.Sum();
 
                         decimal taxAmount = item.Labels.Length > 1 ? Math.Round(item.TotalAmount * rate / (100 + rateSum), 4) : Math.Round(item.TotalAmount * rate / (100 + rateSum), 2);
 

@@ -75,20 +75,20 @@ namespace PribeTo.LPFR.Api.Utils
 
         public static byte[] ToLengthByteArray(string input, int totalLength)
         {
-            var tin = new byte[totalLength];
-            var tinAsBytes = Encoding.ASCII.GetBytes(input);
-            tinAsBytes.CopyTo(tin, totalLength - input.Length);
+            var result = new byte[totalLength];
+            var inputBytes = Encoding.ASCII.GetBytes(input);
+            inputBytes.CopyTo(result, totalLength - input.Length);
            
-            return tin;
+            return result;
         }
 
         public static byte[] StringToByteUTFLenght(string input, int totalLength)
         {
-            var mdc = new byte[totalLength];
-            var mdcAsBytes = Encoding.UTF8.GetBytes(input);
-            mdcAsBytes.CopyTo(mdc, 0);
+            var result = new byte[totalLength];
+            var inputBytes = Encoding.UTF8.GetBytes(input);
+            inputBytes.CopyTo(result, 0);
 
-            return mdc;
+            return result;
         }
 
         public static string FromByteArrayToInput(byte[] convertedData, int inputLength)

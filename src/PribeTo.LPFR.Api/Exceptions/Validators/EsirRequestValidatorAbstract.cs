@@ -338,8 +338,8 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           return error;
         }
 
-        var invalidData3 = ValidatorHelper.IsAllLettersOrDigitsDozvoljenaCrtica(request.referentDocumentNumber);
-        if (!invalidData3)
+        var validData = ValidatorHelper.IsAllLettersOrDigitsDozvoljenaCrtica(request.referentDocumentNumber);
+        if (!validData)
         {
           var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2806" } } } };
           return error;
@@ -363,9 +363,9 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
 
       if (request.invoiceType == "0" && request.transactionType == "1" && !request.referentDocumentNumber.IsNullOrEmpty())
       {
-        var myStringArray = request.referentDocumentNumber.Split('-').ToArray();
+        var parts = request.referentDocumentNumber.Split('-').ToArray();
 
-        if (myStringArray.Length < 2 || myStringArray[0].Length!=8 || myStringArray[1].Length!=8)
+        if (parts.Length < 2 || parts[0].Length!=8 || parts[1].Length!=8)
         {
           var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2806" } } } };
 
@@ -410,8 +410,8 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           return error;
         }
 
-        var invalidData3 = ValidatorHelper.IsAllLettersOrDigitsDozvoljeneZaDatumReferentDt(request.referentDocumentDt);
-        if (!invalidData3)
+        var validData = ValidatorHelper.IsAllLettersOrDigitsDozvoljeneZaDatumReferentDt(request.referentDocumentDt);
+        if (!validData)
         {
           var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { "2805" } } } };
           return error;
@@ -470,8 +470,8 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           return error;
         }
 
-        var invalidData3 = ValidatorHelper.IsAllLettersOrDigitsDozvoljeneZaDatum(request.dateAndTimeOfIssue);
-        if (!invalidData3)
+        var validData = ValidatorHelper.IsAllLettersOrDigitsDozvoljeneZaDatum(request.dateAndTimeOfIssue);
+        if (!validData)
         {
           var error = new ModelErrors
           {
