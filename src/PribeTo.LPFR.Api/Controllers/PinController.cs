@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Microsoft.AspNetCore.Mvc;
 using PribeTo.LPFR.Api.Contracts;
+using PribeTo.LPFR.Api.Exceptions;
 using PribeTo.LPFR.Api.Poreska;
 using PribeTo.SmartCardReader.Interfaces;
 
@@ -44,11 +45,11 @@ namespace PribeTo.LPFR.Api.Controllers
                         State.PinVerified = false;
                         _logger.Write(Log.Debug($"PinController", "Flags-after", $"Pin verified: {State.PinVerified}," +
                                                                                 $" SdcInitialized: {State.SdcInitialized}"));
-                        if (!State.Errors.Any(x => x.Contains("2100")))
+                        if (!State.Errors.Any(x => x.Contains(MsgCodes.PinNotOk)))
                         {
-                            State.Errors.Add("2100");
+                            State.Errors.Add(MsgCodes.PinNotOk);
                         }
-                        return "2100";
+                        return MsgCodes.PinNotOk;
                     }
                     else if (result.SePinSuccess)
                     {
@@ -56,33 +57,33 @@ namespace PribeTo.LPFR.Api.Controllers
                         _logger.Write(Log.Debug($"PinController", "Flags-after", $"Pin verified: {State.PinVerified}," +
                                                                $" SdcInitialized: {State.SdcInitialized}"));
                         State.Pin = pin;
-                        if (State.Errors.Any(x => x.Contains("2100")))
+                        if (State.Errors.Any(x => x.Contains(MsgCodes.PinNotOk)))
                         {
-                            State.Errors.Remove("2100");
+                            State.Errors.Remove(MsgCodes.PinNotOk);
                         }
-                        return "0100";
+                        return MsgCodes.PinOk;
                     }
                     else
                     {
                         State.PinVerified = false;
                         _logger.Write(Log.Debug($"PinController", "Flags-after", $"Pin verified: {State.PinVerified}," +
                                                                 $" SdcInitialized: {State.SdcInitialized}"));
-                        if (!State.Errors.Any(x => x.Contains("2100")))
+                        if (!State.Errors.Any(x => x.Contains(MsgCodes.PinNotOk)))
                         {
-                            State.Errors.Add("2100");
+                            State.Errors.Add(MsgCodes.PinNotOk);
                         }
-                        return "2100";
+                        return MsgCodes.PinNotOk;
                     }
                 }
             }
             catch (Exception ex)
             {
                 _logger.Write(Log.Error($"PinController", "VerifyPin", ex.Message));
-                if (!State.Errors.Any(x => x.Contains("2100")))
+                if (!State.Errors.Any(x => x.Contains(MsgCodes.PinNotOk)))
                 {
-                    State.Errors.Add("2100");
+                    State.Errors.Add(MsgCodes.PinNotOk);
                 }
-                return "2100";
+                return MsgCodes.PinNotOk;
             }
         }
     }

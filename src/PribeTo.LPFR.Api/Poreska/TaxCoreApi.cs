@@ -33,7 +33,7 @@ namespace PribeTo.LPFR.Api.Poreska
                 _appState.SetCardReaderService(ReaderService);
                 var token = _appState.GetToken();
 
-                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + "api/v3/sdc/audit-proof");
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.ProofOfAudit);
                 httpRequest.Method = "POST";
                 httpRequest.Headers.Add("TaxCoreAuthenticationToken", token.Token);
                 httpRequest.Headers.Add("Accept", "application/json");
@@ -61,7 +61,7 @@ namespace PribeTo.LPFR.Api.Poreska
                 _appState.SetCardReaderService(ReaderService);
                 var token = _appState.GetToken();
 
-                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + "api/v3/sdc/commands/" + request.CommandId);
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.NotifyCommandProcessed + "/" + request.CommandId);
                 httpRequest.Method = "PUT";
                 httpRequest.Headers.Add("TaxCoreAuthenticationToken", token.Token);
                 httpRequest.Headers.Add("Accept", "application/json");
@@ -155,7 +155,7 @@ namespace PribeTo.LPFR.Api.Poreska
                 var token = _appState.GetToken();
 
 
-                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + "api/v3/configuration");
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.Configuration);
                 httpRequest.Method = "GET";
                 httpRequest.Headers.Add("TaxCoreAuthenticationToken", token.Token);
                 httpRequest.Headers.Add("Accept", "application/json");
@@ -187,7 +187,7 @@ namespace PribeTo.LPFR.Api.Poreska
             {
                 _appState.SetCardReaderService(ReaderService);
                 var token = _appState.GetToken();
-                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + "api/v3/tax-rates");
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.TaxRates);
                 httpRequest.Method = "GET";
                 httpRequest.Headers.Add("TaxCoreAuthenticationToken", token.Token);
                 httpRequest.Headers.Add("Accept", "application/json");
@@ -216,7 +216,7 @@ namespace PribeTo.LPFR.Api.Poreska
         {
             try
             {
-                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + "api/v3/encryption-certificate");
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.EncryptionCertificate);
                 httpRequest.Method = "GET";
                 var response = await httpRequest.GetResponseAsync();
                 var httpResponse = (HttpWebResponse)response;
@@ -243,7 +243,7 @@ namespace PribeTo.LPFR.Api.Poreska
             {
                 _appState.SetCardReaderService(ReaderService);
                 var token = _appState.GetToken();
-                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + "api/v3/sdc/commands");
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.GetPendingCommands);
                 httpRequest.Method = "GET";
                 httpRequest.Headers.Add("TaxCoreAuthenticationToken", token.Token);
                 httpRequest.Headers.Add("Accept", "application/json");
@@ -325,7 +325,7 @@ namespace PribeTo.LPFR.Api.Poreska
                 _appState.SetCardReaderService(ReaderService);
                 var token = _appState.GetToken();
 
-                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + "api/v3/sdc/audit");
+                var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.SubmitPackage);
 
                 httpRequest.Method = "POST";
                 httpRequest.Headers.Add("TaxCoreAuthenticationToken", token.Token);

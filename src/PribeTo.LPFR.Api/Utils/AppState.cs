@@ -162,7 +162,7 @@ namespace PribeTo.LPFR.Api.Utils
                     {
                     }
                 }
-                string url = Configuration.Endpoints.TaxCoreApi + "/api/v3/sdc/token";
+                string url = Configuration.Endpoints.TaxCoreApi + EndpointUrls.Token;
 
                 var webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.ClientCertificates.Add(x509Certificate2);

@@ -48,7 +48,7 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
         {
             string rekonstruisaniTekst = "";
 
-            if (leviTekst.Length + nastavak.Length > 40)
+            if (leviTekst.Length + nastavak.Length > maxLine)
                 return VratiTekstUDvaReda(leviTekst, nastavak);
 
             int duzinaLevogTeksta = leviTekst.Length;

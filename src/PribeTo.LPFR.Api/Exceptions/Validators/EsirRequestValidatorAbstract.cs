@@ -32,24 +32,24 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
     {
       if (request.invoiceType == "-1")
       {
-        var error = new ModelErrors {Message = "Field is required", ModelState = new List<ModelError> {new ModelError {Property = "invoiceType", Errors = new[] {"2800"}}}};
+        var error = new ModelErrors {Message = "Field is required", ModelState = new List<ModelError> {new ModelError {Property = "invoiceType", Errors = new[] { MsgCodes.FieldRequired2800 }}}};
 
         return error;
       }
       if (request.invoiceType == null)
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceType", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
         return error;
       }
       if (request.invoiceType == String.Empty)
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceType", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
         return error;
       }
       if (request.invoiceType != "0" && request.invoiceType != "1" && request.invoiceType != "2" && request.invoiceType != "3" && request.invoiceType != "4" &&
           request.invoiceType != "Normal" && request.invoiceType != "Copy" && request.invoiceType != "Advance" && request.invoiceType != "Training" && request.invoiceType != "Proforma")
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceType", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
         return error;
       }
 
@@ -65,25 +65,25 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       if (request.transactionType == "-1")
       {
 
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { "2800" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
         return error;
       }
 
       if (request.transactionType == null)
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
         return error;
       }
       if (request.transactionType == String.Empty)
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
         return error;
       }
       if (request.transactionType != "0" && request.transactionType != "1" &&
           request.transactionType != "Sale" && request.transactionType != "Refund")
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "transactionType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
         return error;
       }
@@ -100,7 +100,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
     {
       if (request.Payment == null)
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { "2800" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
         return error;
       }
@@ -119,19 +119,19 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       {
         if (item.PaymentType == "-1")
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { "2800" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
           return error;
         }
         if (item.PaymentType == null)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         }
         if (item.PaymentType == String.Empty)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         }
@@ -139,7 +139,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
              && item.PaymentType != "Check" && item.PaymentType != "WireTransfer" && item.PaymentType != "Voucher" && item.PaymentType != "MobileMoney"
              && item.PaymentType != "0" && item.PaymentType != "1" && item.PaymentType != "2" && item.PaymentType != "3" && item.PaymentType != "4" && item.PaymentType != "5" && item.PaymentType != "6")
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "paymentType", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
           return error;
         }
       }
@@ -163,7 +163,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       
         if (request.cashier.Length > 50)
         {
-          var error = new ModelErrors { Message = "Field is out of range", ModelState = new List<ModelError> { new ModelError { Property = "cashier", Errors = new[] { "2804" } } } };
+          var error = new ModelErrors { Message = "Field is out of range", ModelState = new List<ModelError> { new ModelError { Property = "cashier", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
 
           return error;
         }
@@ -197,13 +197,13 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
 
             if (string.IsNullOrEmpty(value)==true)
               {
-              error = "2800";
+              error = MsgCodes.FieldRequired2800;
                 property = "options."+key;
               }
               if (value!="0" && value!="1")
               {
               property = "options." + key;
-              error = "2805";
+              error = MsgCodes.InvalidFieldValue2805;
             }
           }
           
@@ -231,7 +231,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       {
         if (request.buyerId == String.Empty)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         }
@@ -242,31 +242,31 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       {
         if (request.buyerCostCenterId == String.Empty)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerCostCenterId", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerCostCenterId", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         }
         if (request.buyerCostCenterId.Length>50)
         {
-          var error = new ModelErrors { Message = "Field is to long", ModelState = new List<ModelError> { new ModelError { Property = "buyerCostCenterId", Errors = new[] { "2801" } } } };
+          var error = new ModelErrors { Message = "Field is to long", ModelState = new List<ModelError> { new ModelError { Property = "buyerCostCenterId", Errors = new[] { MsgCodes.FieldTooLong2801 } } } };
 
           return error;
         }
         if (request.buyerId == "-1")
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { "2800" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
           return error;
         }
         if (request.buyerId != "-1" && request.buyerId == String.Empty)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         } 
         if (request.buyerId.Length>20)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { "2804" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
 
           return error;
         }
@@ -276,14 +276,14 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       {
         if (request.buyerId != "-1" && request.buyerId == String.Empty)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         }
 
         if (request.buyerId != "-1")
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "buyerId", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         }
@@ -304,20 +304,20 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
     {
       if (request.invoiceType == "0" && request.transactionType=="1" && request.referentDocumentNumber.IsNullOrEmpty())
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
         return error;
       }
       if (request.invoiceType == "Copy" && request.transactionType == "Sale" && request.referentDocumentNumber.IsNullOrEmpty())
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
         return error;
       }
 
       if (request.invoiceType == "Copy" && request.transactionType == "Sale" && request.referentDocumentNumber == "-1")
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
         return error;
       }
@@ -327,21 +327,21 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         var invalidData = ValidatorHelper.IsAllLetters(request.referentDocumentNumber);
         if (invalidData)
         {
-          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2806" } } } };
+          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.InvalidDataFormat2806 } } } };
           return error;
         }
 
         var invalidData2 = ValidatorHelper.IsAllDigits(request.referentDocumentNumber);
         if (invalidData2)
         {
-          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2806" } } } };
+          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.InvalidDataFormat2806 } } } };
           return error;
         }
 
         var validData = ValidatorHelper.IsAllLettersOrDigitsDozvoljenaCrtica(request.referentDocumentNumber);
         if (!validData)
         {
-          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2806" } } } };
+          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.InvalidDataFormat2806 } } } };
           return error;
         }
       }
@@ -349,14 +349,14 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
 
       if (request.invoiceType == "Copy" && request.transactionType == "Sale" && request.referentDocumentNumber.IsNullOrEmpty())
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2800" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
         return error;
       }
 
       if (request.invoiceType == "Normal" && request.transactionType == "Refund" && request.referentDocumentNumber.IsNullOrEmpty())
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2800" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
         return error;
       }
@@ -367,7 +367,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
 
         if (parts.Length < 2 || parts[0].Length!=8 || parts[1].Length!=8)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2806" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.InvalidDataFormat2806 } } } };
 
           return error;
         }
@@ -375,13 +375,13 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
 
       if (request.invoiceType == "0" && request.transactionType=="0" && !request.referentDocumentNumber.IsNullOrEmpty() && request.referentDocumentNumber.Length >50)
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2804" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
 
         return error;
       }
       if (!request.referentDocumentNumber.IsNullOrEmpty() && request.referentDocumentNumber.Length > 50)
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { "2804" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentNumber", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
 
         return error;
       }
@@ -400,20 +400,20 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         var invalidData = ValidatorHelper.IsAllLetters(request.referentDocumentDt.Trim());
         if (invalidData)
         {
-          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
           return error;
         }
         var invalidData2 = ValidatorHelper.IsAllDigits(request.referentDocumentDt.Trim());
         if (invalidData2)
         {
-          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
           return error;
         }
 
         var validData = ValidatorHelper.IsAllLettersOrDigitsDozvoljeneZaDatumReferentDt(request.referentDocumentDt);
         if (!validData)
         {
-          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field invalid data format", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
           return error;
         }
         try
@@ -425,7 +425,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         }
         catch (Exception e)
         {
-          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { "2805" } } } };
+          var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "referentDocumentDT", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
           return error;
         }
@@ -450,7 +450,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           var error = new ModelErrors
           {
             Message = "Field is required",
-            ModelState = new List<ModelError> { new ModelError { Property = "dateAndTimeOfIssue", Errors = new[] { "2805" } } }
+            ModelState = new List<ModelError> { new ModelError { Property = "dateAndTimeOfIssue", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } }
           };
 
 
@@ -463,7 +463,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           var error = new ModelErrors
           {
             Message = "Field is required",
-            ModelState = new List<ModelError> { new ModelError { Property = "dateAndTimeOfIssue", Errors = new[] { "2805" } } }
+            ModelState = new List<ModelError> { new ModelError { Property = "dateAndTimeOfIssue", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } }
           };
 
 
@@ -476,7 +476,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           var error = new ModelErrors
           {
             Message = "Field is required",
-            ModelState = new List<ModelError> { new ModelError { Property = "dateAndTimeOfIssue", Errors = new[] { "2805" } } }
+            ModelState = new List<ModelError> { new ModelError { Property = "dateAndTimeOfIssue", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } }
           };
 
 
@@ -501,13 +501,13 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
       }
       if (request.invoiceNumber.IsNullOrEmpty())
       {
-        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceNumber", Errors = new[] { "2805" } } } };
+        var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "invoiceNumber", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
         return error;
       }
       if (request.invoiceNumber.Length>60)
       {
-        var error = new ModelErrors { Message = "Field is out of range", ModelState = new List<ModelError> { new ModelError { Property = "invoiceNumber", Errors = new[] { "2804" } } } };
+        var error = new ModelErrors { Message = "Field is out of range", ModelState = new List<ModelError> { new ModelError { Property = "invoiceNumber", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
 
         return error;
       }
@@ -533,19 +533,19 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         
           if (item.gtin.IsNullOrEmpty())
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].gtin", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].gtin", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
             return error;
           }
 
           if (item.gtin.Length<8)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].gtin", Errors = new[] { "2803" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].gtin", Errors = new[] { MsgCodes.InvalidFieldLength2803 } } } };
             return error;
           }
 
           if (item.gtin.Length>14)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].gtin", Errors = new[] { "2803" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].gtin", Errors = new[] { MsgCodes.InvalidFieldLength2803 } } } };
             return error;
           }
         }
@@ -567,20 +567,20 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           if (item.name == "-1")
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].name", Errors = new[] { "2800" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].name", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
             return error;
           }
 
           if (item.name == String.Empty)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].name", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].name", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
             return error;
           }
           if (item.name.Length > 2048)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].name", Errors = new[] { "2804" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].name", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
             return error;
           }
         }
@@ -602,19 +602,19 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           if (item.quantity=="-1")
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { "2800" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
             return error;
           }
 
           if (item.quantity == String.Empty)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
             return error;
           }
           if (item.quantity=="0")
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
             return error;
           }
 
@@ -627,20 +627,20 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           }
           catch (Exception e)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
             return error;
           }
 
           if (quantity<0.001m)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { "2804" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
 
             return error;
           }
           
           if (ValidatorHelper.IsMoreThan3Decimals(quantity))
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { "2804" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].quantity", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
             return error;
           }
         }
@@ -661,13 +661,13 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           if (item.Labels == null)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { "2800" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
             return error;
           }
 
           if (item.Labels.IsNullOrEmpty())
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { "2800" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
 
             return error;
           }
@@ -679,38 +679,38 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
             {
               if (Convert.ToString(element) == string.Empty)
               {
-                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { "2805" } } } };
+                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
                 return error;
               }
 
               if (ValidatorHelper.IsAllDigits(Convert.ToString(element)))
               {
-                if (!State.Errors.Any(x => x.Contains("2310")))
+                if (!State.Errors.Any(x => x.Contains(MsgCodes.InvalidTaxLabels)))
                 {
-                  State.Errors.Add("2310");
+                  State.Errors.Add(MsgCodes.InvalidTaxLabels);
                 }
-                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { "2310" } } } };
+                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { MsgCodes.InvalidTaxLabels } } } };
                 return error;
               }
 
               if (!ValidatorHelper.IsAllLettersOrDigits(Convert.ToString(element)))
               {
-                if (!State.Errors.Any(x => x.Contains("2310")))
+                if (!State.Errors.Any(x => x.Contains(MsgCodes.InvalidTaxLabels)))
                 {
-                  State.Errors.Add("2310");
+                  State.Errors.Add(MsgCodes.InvalidTaxLabels);
                 }
-                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { "2310" } } } };
+                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { MsgCodes.InvalidTaxLabels } } } };
                 return error;
               }
 
               if (!ValidatorHelper.IsValidLabel(element, State.TaxRates.AllTaxRates))
               {
-                if (!State.Errors.Any(x => x.Contains("2310")))
+                if (!State.Errors.Any(x => x.Contains(MsgCodes.InvalidTaxLabels)))
                 {
-                  State.Errors.Add("2310");
+                  State.Errors.Add(MsgCodes.InvalidTaxLabels);
                 }
-                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { "2310" } } } };
+                var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { MsgCodes.InvalidTaxLabels } } } };
                 return error;
               }
               
@@ -736,12 +736,12 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           if (item.unitPrice == "-1")
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { "2800" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
             return error;
           }
           if (item.unitPrice == String.Empty)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
             return error;
           }
 
@@ -753,7 +753,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           }
           catch (Exception e)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
             return error;
           }
@@ -761,13 +761,13 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
 
           if (unitPrice>99999999999999.99m)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { "2804" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
             return error;
           }
          
           if (ValidatorHelper.IsMoreThan2Decimals(unitPrice))
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { "2804" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].unitPrice", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
             return error;
           }
         }
@@ -789,13 +789,13 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           if (item.totalAmount == "-1")
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { "2800" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { MsgCodes.FieldRequired2800 } } } };
             return error;
           }
 
           if (item.totalAmount == String.Empty)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
             return error;
           }
@@ -807,19 +807,19 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
           }
           catch (Exception e)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { "2805" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
             return error;
           }
           if (totalAmount>99999999999999.99m)
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { "2804" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
             return error;
           }
           
           if (ValidatorHelper.IsMoreThan2Decimals(totalAmount))
           {
-            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { "2804" } } } };
+            var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].totalAmount", Errors = new[] { MsgCodes.FieldOutOfRange2804 } } } };
             return error;
           }
         }
