@@ -114,7 +114,7 @@ namespace Fennonia.TELREVAN.ApiClient
                 var res = TelrevanClient.Get(req);
                 if (!res.IsSuccessful)
                     throw new Exception(OpisGreske(res));
-                return res.Content != null ? res.Content.ToString() : null;
+                return res.Content;
             }
             catch (Exception exception)
             {
@@ -151,7 +151,7 @@ namespace Fennonia.TELREVAN.ApiClient
                 var res = TelrevanClient.Post(req);
                 if (!res.IsSuccessful)
                     throw new Exception(OpisGreske(res));
-                return res.Content != null ? res.Content : null;
+                return res.Content;
             }
             catch (Exception exception)
             {
@@ -172,7 +172,7 @@ namespace Fennonia.TELREVAN.ApiClient
                 var res = TelrevanClient.Get(req);
                 if (!res.IsSuccessful)
                     throw new Exception(OpisGreske(res));
-                return res.Content != null ? res.Content : null;
+                return res.Content;
             }
             catch (Exception exception)
             {

@@ -97,7 +97,6 @@ namespace PribeTo.LPFR.Api.Controllers
         public ResetSmartCardController(IAppState state)
         {
             State = state ?? throw new ArgumentNullException(nameof(state));
-            State = state;
         }
 
         [HttpPost]

@@ -40,9 +40,7 @@ namespace PribeTo.LPFR.Api.Model
                     item.Discount = items.discount;
                 }
 
-                item.Labels = items.Labels;
-
-                item.Labels = item.Labels.Select(s => s.ToUpper()).ToArray();
+                item.Labels = items.Labels.Select(s => s.ToUpper()).ToArray();
 
                 item.UnitPrice =
                     Convert.ToDecimal(items.unitPrice, CultureInfo.GetCultureInfo("en"));

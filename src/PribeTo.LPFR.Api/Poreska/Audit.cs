@@ -98,8 +98,7 @@ namespace PribeTo.LPFR.Api.Poreska
         public async Task<AuditResponseModel> Submit(AuditPackage package)
         {
             _logger.Write(Log.Info("Audit-Submit package", "Start", ""));
-            var resp = await _api.Audit(package);
-            return resp;
+            return await _api.Audit(package);
         }
         public async void ExecuteCommands(AuditResponseModel response)
         {
@@ -149,8 +148,7 @@ namespace PribeTo.LPFR.Api.Poreska
 
         private List<CommandsStatusResult> Execute(List<Command> commands)
         {
-            var result = _cardReaderService.ProcessingCommand(commands);
-            return result;
+            return _cardReaderService.ProcessingCommand(commands);
         }
     }
 }

@@ -35,11 +35,9 @@ namespace PribeTo.LPFR.Api.Utils
         private X509Certificate2 GetClientCertificate()
         {
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            string commonName = string.Empty;
-                
             var certDetailsModel = _state.CertificateDetails;
                 
-            commonName = certDetailsModel.CommonName.Replace('"', ' ');
+            var commonName = certDetailsModel.CommonName.Replace('"', ' ');
             commonName = commonName.Trim();
 
             store.Open(OpenFlags.OpenExistingOnly);
@@ -124,8 +122,7 @@ namespace PribeTo.LPFR.Api.Utils
             using var qrGenerator = new QRCodeGenerator();
             using var qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.L);
             using var qrCode = new QRCode(qrCodeData);
-            var qrCodeBitmap = qrCode.GetGraphic(20);
-            return qrCodeBitmap;
+            return qrCode.GetGraphic(20);
         }
         public static string GenerateInvoiceCounter(int numberOfType, int total, string suffix)
         {

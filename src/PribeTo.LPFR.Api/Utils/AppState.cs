@@ -141,7 +141,6 @@ namespace PribeTo.LPFR.Api.Utils
                 using (RSA rsa = x509Certificate2.GetRSAPrivateKey())
                 {
                     var cng = rsa as RSACng;
-                    var csp = rsa as RSACryptoServiceProvider;
                     if (cng != null)
                     {
                         byte[] pinArray;
@@ -157,9 +156,6 @@ namespace PribeTo.LPFR.Api.Utils
 
                         CngProperty pinProperty = new CngProperty("SmartCardPin", pinArray, CngPropertyOptions.None);
                         cng.Key.SetProperty(pinProperty);
-                    }
-                    else
-                    {
                     }
                 }
                 string url = Configuration.Endpoints.TaxCoreApi + EndpointUrls.Token;

@@ -69,8 +69,7 @@ namespace PribeTo.LPFR.Api.Utils
 
         public static byte[] DtCounterToByteArray(ulong counter)
         {
-            var converted = BitConverter.GetBytes(counter).Reverse().ToArray();
-            return converted;
+            return BitConverter.GetBytes(counter).Reverse().ToArray();
         }
 
         public static byte[] ToLengthByteArray(string input, int totalLength)
@@ -104,8 +103,7 @@ namespace PribeTo.LPFR.Api.Utils
         public static string ImageToBase64(Image image)
         {
             ImageConverter converter = new ImageConverter();
-            var result = converter.ConvertTo(image, typeof(byte[]));
-            var byteArray = (byte[]) result;
+            var byteArray = (byte[]) converter.ConvertTo(image, typeof(byte[]));
             if (byteArray != null)
             {
                 var base64String = Convert.ToBase64String(byteArray);
@@ -201,9 +199,9 @@ namespace PribeTo.LPFR.Api.Utils
             {
                 throw new InvalidOperationException("Amount status not successfully retrieved from smart card.");
             }
-            sum = ByteUtil.From7Bytes(amountResult.ToArray().Take(7).ToArray());
-            limit = ByteUtil.From7Bytes(amountResult.ToArray().Skip(7).ToArray());
-            return 100 * (decimal) sum / (decimal) limit;
+            sum = ByteUtil.From7Bytes(amountResult.Take(7).ToArray());
+            limit = ByteUtil.From7Bytes(amountResult.Skip(7).ToArray());
+            return 100 * (decimal) sum / limit;
         }
     }
 }

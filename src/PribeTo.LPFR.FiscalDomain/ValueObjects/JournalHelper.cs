@@ -101,9 +101,9 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
             int brojSl = maxLine - leviTekst;
 
             if (requestTransactionType == (int)TransactionType.Sale)
-                return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.ToString().Count()) + totalAmount;
+                return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.Length) + totalAmount;
             else
-                return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.ToString().Count() - 1) + "-" + totalAmount;
+                return rekonstruisaniTekst + VratiSpace(brojSl - totalAmount.Length - 1) + "-" + totalAmount;
         }
 
         public static string VratiSpaceCena(int cenabrstring)

@@ -363,7 +363,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
 
       if (request.invoiceType == "0" && request.transactionType == "1" && !request.referentDocumentNumber.IsNullOrEmpty())
       {
-        var parts = request.referentDocumentNumber.Split('-').ToArray();
+        var parts = request.referentDocumentNumber.Split('-');
 
         if (parts.Length < 2 || parts[0].Length!=8 || parts[1].Length!=8)
         {
@@ -677,14 +677,14 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
             var element = item.Labels[0];
             if (element != null)
             {
-              if (Convert.ToString(element) == string.Empty)
+              if (element == string.Empty)
               {
                 var error = new ModelErrors { Message = "Field is required", ModelState = new List<ModelError> { new ModelError { Property = "items[0].labels[0]", Errors = new[] { MsgCodes.InvalidFieldValue2805 } } } };
 
                 return error;
               }
 
-              if (ValidatorHelper.IsAllDigits(Convert.ToString(element)))
+              if (ValidatorHelper.IsAllDigits(element))
               {
                 if (!State.Errors.Any(x => x.Contains(MsgCodes.InvalidTaxLabels)))
                 {
@@ -694,7 +694,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
                 return error;
               }
 
-              if (!ValidatorHelper.IsAllLettersOrDigits(Convert.ToString(element)))
+              if (!ValidatorHelper.IsAllLettersOrDigits(element))
               {
                 if (!State.Errors.Any(x => x.Contains(MsgCodes.InvalidTaxLabels)))
                 {
