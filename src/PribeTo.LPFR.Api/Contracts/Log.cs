@@ -2,7 +2,8 @@ using System;
 using System.IO;
 
 namespace PribeTo.LPFR.Api.Contracts
-{    public sealed class FileLogger : ILogger
+{
+    public sealed class FileLogger : ILogger
     {
         private IAppState AppState { get; }
 

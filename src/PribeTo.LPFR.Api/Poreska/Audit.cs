@@ -77,9 +77,9 @@ namespace PribeTo.LPFR.Api.Poreska
         public AuditProofRequest CreateProofRequest(string arp)
         {
             _logger.Write(Log.Info("Audit-CreateProofRequest", "", ""));
-            var citac = _cardReaderService.GetAmountStatus();
-            var sum = Utils.ByteUtil.From7Bytes(citac.Take(7).ToArray());
-            var limit = Utils.ByteUtil.From7Bytes(citac.Skip(7).ToArray());
+            var amountStatus = _cardReaderService.GetAmountStatus();
+            var sum = Utils.ByteUtil.From7Bytes(amountStatus.Take(7).ToArray());
+            var limit = Utils.ByteUtil.From7Bytes(amountStatus.Skip(7).ToArray());
             var request = new AuditProofRequest()
             {
                 AuditRequestPayload = arp,

@@ -46,12 +46,12 @@ namespace PribeTo.LPFR.Api.Utils
             var value = (decimal)BitConverter.ToUInt64(invoiceTotalAmount8Array) / 10000;
             var totalAmount = ByteUtil.ConvertAmountLitleEndian(value);
             var totalCounter = counters.TransactionTotal.Reverse().ToArray();
-            var ttc = counters.InvoicesOfType.Reverse().ToArray();
+            var transactionTypeCounter = counters.InvoicesOfType.Reverse().ToArray();
             var data = VerificationUrlData(
                 requestedBy,
                 signedBy,
                 totalCounter,
-                ttc,
+                transactionTypeCounter,
                 totalAmount,
                 counterInBytes,
                 counters.InvoiceType,
@@ -86,11 +86,11 @@ namespace PribeTo.LPFR.Api.Utils
             invoiceAmountLittleEndian.CopyTo(invoiceAmount8Array, 0);
             var amount = (decimal) BitConverter.ToUInt64(invoiceAmount8Array) / 10000;
 
-            var btc = counters.TransactionTotal.Reverse().ToArray();
-            var bigEndianTransactionTotal = BitConverter.ToInt32(btc);
+            var transactionTotal = counters.TransactionTotal.Reverse().ToArray();
+            var bigEndianTransactionTotal = BitConverter.ToInt32(transactionTotal);
 
-            var ttcOf = counters.InvoicesOfType.Reverse().ToArray();
-            var bigEndianTotalCounter = BitConverter.ToInt32(ttcOf);
+            var invoicesOfType = counters.InvoicesOfType.Reverse().ToArray();
+            var bigEndianTypeCounter = BitConverter.ToInt32(invoicesOfType);
 
             var sdcTime = dtNow.ToString("O");
             sdcTime = sdcTime.Replace("Z", dtNow.ToString("zzz"));
@@ -100,7 +100,7 @@ namespace PribeTo.LPFR.Api.Utils
             return new InvoiceResponse
             {
                 SdcDateTime = sdcTime,
-                InvoiceCounter = ApiUtil.GenerateInvoiceCounter(bigEndianTotalCounter, bigEndianTransactionTotal, invoiceCounterExtension),
+                InvoiceCounter = ApiUtil.GenerateInvoiceCounter(bigEndianTypeCounter, bigEndianTransactionTotal, invoiceCounterExtension),
                 InvoiceCounterExtension = invoiceCounterExtension,
                 InvoiceNumber = invoiceNumber,
                 TaxItems = taxItems,
@@ -114,7 +114,7 @@ namespace PribeTo.LPFR.Api.Utils
                 TotalAmount = amount,
                 TIN = certDetailsModel.Tin,
                 TaxGroupRevision = taxGroupId,
-                TransactionTypeCounter = bigEndianTotalCounter,
+                TransactionTypeCounter = bigEndianTypeCounter,
                 TotalCounter = bigEndianTransactionTotal,
                 EncryptedInternalData = Convert.ToBase64String(counters.InternalData),
                 Signature = Convert.ToBase64String(counters.DigitalSignature),
