@@ -12,10 +12,7 @@ namespace Fennonia.TELREVAN.Agent
         {
             string datum = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
 
-            string fileNameNew = nazivFajla;
-
-
-            StreamWriter sw = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + fileNameNew, !obrisiTekstPreUpisa);
+            StreamWriter sw = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + nazivFajla, !obrisiTekstPreUpisa);
 
             if (datumKreiranja) sw.WriteLine(datum + "-" + text);
             else

@@ -242,9 +242,8 @@ namespace PribeTo.LPFR.Api.Utils
                 }
             }
 
-            var md5lenth = result.Length;
-            var wothoutMd5 = result.Skip(0).Take(md5lenth-16).ToArray();
-            var md5 = ByteUtil.Md5Hash(wothoutMd5);
+            var withoutMd5 = result.Take(result.Length - 16).ToArray();
+            var md5 = ByteUtil.Md5Hash(withoutMd5);
             md5.CopyTo(result, lastIndex);
             return result;
         }
