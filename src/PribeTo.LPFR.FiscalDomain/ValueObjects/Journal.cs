@@ -20,6 +20,7 @@ namespace PribeTo.LPFR.FiscalDomain.ValueObjects
 
         private static readonly Dictionary<char, string> slova = new Dictionary<char, string>
         {
+            { 'a', "а" }, { 'A', "А" },
             { 'b', "б" }, { 'B', "Б" }, { 'c', "ц" }, { 'C', "Ц" },
             { '~', "ч" }, { 'č', "ч" }, { 'Č', "Ч" }, { 'ć', "ћ" }, { 'Ć', "Ћ" },
             { 'd', "д" }, { 'D', "Д" }, { 'đ', "ђ" }, { 'Đ', "Ђ" },
