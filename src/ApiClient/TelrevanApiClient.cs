@@ -131,10 +131,14 @@ namespace Fennonia.TELREVAN.ApiClient
             try
             {
                 var req = new RestRequest("/api/v3/ResetSmartCard");
-                TelrevanClient.Post(req);
+                var res = TelrevanClient.Post(req);
+                if (!res.IsSuccessful)
+                    throw new Exception(OpisGreske(res));
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Console.WriteLine(exception);
+                throw;
             }
         }
         /// <summary>

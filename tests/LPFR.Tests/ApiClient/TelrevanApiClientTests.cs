@@ -70,6 +70,10 @@ namespace PribeTo.LPFR.Tests.ApiClient
 
             _client.ResetSmartCard();
             Assert.True(_client.GetStatus().isPinRequired);
+
+            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "config.ini", "http://127.0.0.1:5098");
+            Assert.Throws<Exception>(() => new TelrevanApiClient().ResetSmartCard());
+            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "config.ini", "http://127.0.0.1:5099");
         }
     }
 }
