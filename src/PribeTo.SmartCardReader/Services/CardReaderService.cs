@@ -22,7 +22,7 @@ namespace PribeTo.SmartCardReader.Services
 
         public CertDetailsModel GetCertDetails()
         {
-            var certificate = X509CertificateLoader.LoadCertificate(Read(SmartCardInstructions.ExportCertificate));
+            using var certificate = X509CertificateLoader.LoadCertificate(Read(SmartCardInstructions.ExportCertificate));
             var subject = certificate.SubjectName.EnumerateRelativeDistinguishedNames()
                 .GroupBy(x => x.GetSingleElementType().Value)
                 .ToDictionary(x => x.Key, x => x.First().GetSingleElementValue());
