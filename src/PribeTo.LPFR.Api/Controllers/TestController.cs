@@ -24,7 +24,7 @@ namespace PribeTo.LPFR.Api.Controllers
         [HttpGet]
         public IActionResult Get()
         {
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            using X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.OpenExistingOnly);
 
             X509Certificate2 cert = store.Certificates.Find(

@@ -14,7 +14,7 @@ namespace PribeTo.LPFR.Api.Model
                 if (obj == null) return;
 
                 var serializer = new DataContractSerializer(obj.GetType());
-                var writer = new FileStream(filePath, FileMode.Create);
+                using var writer = new FileStream(filePath, FileMode.Create);
                 serializer.WriteObject(writer, obj);
                 writer.Close();
             }
@@ -29,7 +29,7 @@ namespace PribeTo.LPFR.Api.Model
             try
             {
                 var serializer = new DataContractSerializer(typeof(T));
-                var reader = new FileStream(filePath, FileMode.Open);
+                using var reader = new FileStream(filePath, FileMode.Open);
                 var obj = (T)serializer.ReadObject(reader);
                 reader.Close();
                 return obj;

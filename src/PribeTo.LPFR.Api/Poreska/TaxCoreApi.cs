@@ -218,7 +218,7 @@ namespace PribeTo.LPFR.Api.Poreska
             {
                 var httpRequest = (HttpWebRequest)WebRequest.Create(_appState.Configuration.Endpoints.TaxCoreApi + EndpointUrls.EncryptionCertificate);
                 httpRequest.Method = "GET";
-                var response = await httpRequest.GetResponseAsync();
+                using var response = await httpRequest.GetResponseAsync();
                 var httpResponse = (HttpWebResponse)response;
 
                 if (httpResponse.StatusCode != HttpStatusCode.OK)

@@ -34,7 +34,7 @@ namespace PribeTo.LPFR.Api.Utils
 
         private X509Certificate2 GetClientCertificate()
         {
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            using X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             var certDetailsModel = _state.CertificateDetails;
                 
             var commonName = certDetailsModel.CommonName.Replace('"', ' ');

@@ -155,7 +155,7 @@ namespace PribeTo.LPFR.Api.Utils
             {
                 HttpWebRequest request = (HttpWebRequest) WebRequest.Create(baseUrl + "api/v3/encryption-certificate");
                 request.Method = "GET";
-                var response = await request.GetResponseAsync();
+                using var response = await request.GetResponseAsync();
                 HttpWebResponse res = (HttpWebResponse) response;
                 if (res.StatusCode != HttpStatusCode.OK)
                 {

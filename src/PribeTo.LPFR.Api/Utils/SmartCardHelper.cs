@@ -251,7 +251,7 @@ namespace PribeTo.LPFR.Api.Utils
         public AuditPackage CreatePackage(AuditData data)
         {
             var package = new AuditPackage();
-            var currentKey = ByteUtil.GenerateAes256Key();
+            using var currentKey = ByteUtil.GenerateAes256Key();
 
             var request = InvoiceMapper.Map(data);
 
@@ -269,7 +269,7 @@ namespace PribeTo.LPFR.Api.Utils
             var publicKeyModulus = publicKey.Take(256);
             var publicExponent = publicKey.Skip(256);
 
-            var provider = new RSACryptoServiceProvider();
+            using var provider = new RSACryptoServiceProvider();
             var parms = new RSAParameters() {Modulus = publicKeyModulus.ToArray(), Exponent = publicExponent.ToArray()};
             provider.ImportParameters(parms);
 

@@ -200,7 +200,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
               error = MsgCodes.FieldRequired2800;
                 property = "options."+key;
               }
-              if (value!="0" && value!="1")
+              else if (value!="0" && value!="1")
               {
               property = "options." + key;
               error = MsgCodes.InvalidFieldValue2805;
@@ -418,7 +418,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         }
         try
         {
-          if (request.transactionType != "0")
+          if (request.transactionType == "0")
           {
             var time = Convert.ToDateTime(request.referentDocumentDt);
           }
@@ -528,7 +528,7 @@ namespace PribeTo.LPFR.Api.Exceptions.Validators
         {
           if (item.gtin=="-1")
           {
-            return null;
+            continue;
           }
         
           if (item.gtin.IsNullOrEmpty())
